@@ -2,7 +2,7 @@
 # Installs on Debian what the program, its build and its tests need; skips what is there and runs again without harm.
 set -e
 need=""
-for p in mono-complete xvfb xauth libsqlite3-0 tzdata imagemagick; do
+for p in mono-complete xvfb xauth libsqlite3-0 tzdata; do
   dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
