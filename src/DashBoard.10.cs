@@ -23,7 +23,6 @@ using System.ComponentModel.Design;
 using static pjsua2xamarin.TelephonyApplication;
 using pjsua2xamarin.pjsua2;
 using System.Net.Http.Headers;
-using NAudio.Wasapi;
 using NAudio.CoreAudioApi;
 
 namespace TaldeLia

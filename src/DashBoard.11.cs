@@ -18,7 +18,6 @@ using MaterialSkin;
 using MaterialSkin.Controls;
 using System.Linq;
 using System.Diagnostics.Eventing.Reader;
-using NAudio.CoreAudioApi.Interfaces;
 using System.Media;
 using log4net;
 using Microsoft.Web.WebView2.WinForms;
@@ -29,62 +28,8 @@ namespace TaldeLia
 {
     public partial class DashBoard : Form
     {
-        public MMDevice microphonedevice;
-        private WasapiOut ringdeviceOutput;
-        private AudioFileReader ringdeviceReader;
         private List<ActiveCall> _list = new List<ActiveCall>();
-
-        private DateTime connectionStartTime;
         private Timer MyTimer = new Timer();
-        private bool isWebView21Initialized = false;
-        public bool RecordingAnnouncement = false;
-
-        public static string remoteNumber{get;set;}
-        public static string remoteName{get;set;}
-        private int count = 0;
-        private readonly object _RBTlock = new object();
-        private CancellationTokenSource _ringbackCts;
-        private int previousRingerValue = 0;
-
-        private static readonly log4net.ILog log = LogHelper.GetLogger();
-
-        private static bool IsPlaying = false;
-        private static bool IsMute = false;
-
-
-        private Button button2;
-        private TextBox textBox2;
-        public TextBox textBox1;
-        public Label labelContact;
-        private Label duration;
-        private Panel status;
-        private WebView2 webView21;
-        public Button userdp;
-        public Label userName;
-        public Label lableContactName;
-        private Panel panel16;
-        private TrackBar trackBarRinger;
-        private PictureBox pictureBoxRinger;
-        public DataGridView contactgrid;
-        private SoundPlayer player1;
-        public customeButton btnattendTxfr;
-        public customeButton btnblindTxfr;
-        public customeButton btnHold;
-        public customeButton buttonAnswer;
-        public customeButton btnUnHold;
-        public customeButton btnEndcall;
-        public customeButton btnCall;
-        public customeButton btnMute;
-        public customeButton btnvideocall;
-        public static string text1;
-
-        /// <summary>
-        /// Count of all the HOLD calls
-        /// </summary>
-        public static volatile int HoldCallCount = 0;
-
-        public static bool isBreakPausePressed = false;
-        public static bool isbtn3partyconfPressed = false;
 
         private void updateDataGridRows(int _channelId, string _uuid, string _number, string _state, string _name, string _stateEpoch, int status)
         {

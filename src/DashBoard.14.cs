@@ -5,7 +5,6 @@ namespace TaldeLia
     using MaterialSkin;
     using NAudio.CoreAudioApi;
     using NAudio.Wave;
-    using NAudio.Wave.SampleProviders;
     using pjsua2xamarin;
     using System;
     using System.Collections.Generic;

@@ -3,7 +3,6 @@ using MaterialSkin;
 using MaterialSkin.Controls;
 using Newtonsoft.Json;
 using pjsua2xamarin;
-using pjsua2xamarin.Model;
 
 using System;
 using System.Data;

@@ -11,7 +11,6 @@ using log4net.Repository.Hierarchy;
 using log4net;
 using log4net.Core;
 using System.Collections;
-using StatisticsItem = pjsua2xamarin.StatisticsItem;
 
 namespace TaldeLia
 {
@@ -386,7 +385,7 @@ namespace TaldeLia
                             // Before a held call is resumed, the current active call is put on
                             // hold unless it is the same call, so only one call is talking at a
                             // time.
-                            if (TelephonyApplication.currentActiveCall != null && ((pjsua2xamarin.ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) as ActiveCall) != TelephonyApplication.currentActiveCall)
+                            if (TelephonyApplication.currentActiveCall != null && ((ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) as ActiveCall) != TelephonyApplication.currentActiveCall)
                             {
                                 TelephonyApplication.HoldCallonBtn(TelephonyApplication.currentActiveCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             }

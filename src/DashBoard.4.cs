@@ -14,15 +14,10 @@ using MaterialSkin.Controls;
 using pjsua2xamarin;
 using Newtonsoft.Json;
 using log4net;
-using CommonLayer;
-using DataLayer;
 using System.Runtime.InteropServices;
 using Microsoft.Web.WebView2.WinForms;
-using TaldeLia.addon;
-using static TaldeLia.Logger;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using TaldeLia.src.sidebar;
 using System.Text.RegularExpressions;
 using log4net.Core;
 

@@ -10,14 +10,12 @@ using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using TaldeLia;
-using TaldeLia.Utility;
 using log4net;
 using log4net.Appender;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using NAudio.CoreAudioApi;
 using pjsua2xamarin;
-using CallType = pjsua2xamarin.CallType;
 using System.Linq;
 using MaterialSkin.Controls;
 

@@ -5,7 +5,6 @@ using System.Timers;
 using System.Windows.Forms;
 using MaterialSkin;
 using MaterialSkin.Controls;
-using TaldeLia.Forms;
 using TaldeLia.Model;
 using Newtonsoft.Json;
 using System.IO;
@@ -18,7 +17,6 @@ using log4net;
 using System.Net.Http;
 using System.Drawing.Imaging;
 using Microsoft.Web.WebView2.WinForms;
-using NAudio.Wasapi.CoreAudioApi;
 using Newtonsoft.Json.Linq;
 using pjsua2xamarin;
 

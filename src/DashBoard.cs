@@ -47,7 +47,6 @@ namespace TaldeLia
         
         private Panel contactspanal;
         public DataGridView contactgrid = new DataGridView();
-        private List<ActiveCall> _list;
         public DataGridView incomingCallGrid = new DataGridView();
         private DataGridView dataGridViewContacts = new DataGridView();
         private ContextMenuStrip contextContactsMenuStrip1;
@@ -64,7 +63,6 @@ namespace TaldeLia
         private ToolStripMenuItem option1CdrsToolStripMenuItem;
         private static Font rowFont;
         private DateTime connectionStartTime;
-        System.Windows.Forms.Timer MyTimer;
         System.Media.SoundPlayer player1 = new SoundPlayer(ConfigureProperties.TONES_RINGING_INCOMING);
         private bool isCallConfirmed = false;
         private bool isContextMenuOpen = false;

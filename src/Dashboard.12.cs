@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 using System.Drawing;
-using static TaldeLia.WebAPI;
 
 using pjsua2xamarin.pjsua2;
 using System.Linq;

@@ -222,7 +222,7 @@ namespace TaldeLia
         /// before Commit leaves Contacts unchanged. Rows are stored as GDC and owned by the current
         /// login user.
         /// </summary>
-        public async Task InsertContact(ApiResponse httpResponse)
+        public async Task InsertContact(ApiResponse<ContactInfo> httpResponse)
         {
             await Task.Run(() =>
             {
