@@ -473,11 +473,12 @@ namespace pjsua2xamarin.pjsua2
         /// <summary>A request of the PBX on this call: BYE ends it, a re-INVITE may hold it from the far side, INFO/NOTIFY are answered.</summary>
         internal void OnRequest(SipMessage m, IPEndPoint from)
         {
-            if (State == pjsip_inv_state.PJSIP_INV_STATE_DISCONNECTED || (m.Method == "INVITE" && !Answered))
+            if (State == pjsip_inv_state.PJSIP_INV_STATE_DISCONNECTED)
             {
-                Sip.Send(SipMessage.Response(m, m.Method == "BYE" ? 200 : m.Method == "INVITE" ? 491 : 481), from);
+                Sip.Send(SipMessage.Response(m, m.Method == "BYE" ? 200 : 481), from);
                 return;
             }
+            if (m.Method == "INVITE" && !Answered) return;   // the first INVITE again: it is being answered already
             PostTsx(m.Raw);
             var reply = SipMessage.Response(m, 200);
             if (m.Method == "INVITE")

@@ -10,6 +10,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+// The tests may read what the stand-in keeps (audio connections and levels, players, video windows).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TaldeLia.Tests")]
+
 namespace pjsua2xamarin.pjsua2
 {
     /// <summary>One SIP-shaped message of pbx-protocol.md: a request or a response, headers in their order.</summary>
