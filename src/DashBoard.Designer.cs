@@ -95,7 +95,7 @@ namespace TaldeLia
             // 
             // panel2
             // 
-            this.panel2.BackColor = System.Drawing.Color.FromArgb(26, 32, 53);
+            this.panel2.BackColor = System.Drawing.Color.WhiteSmoke;
             this.panel2.Dock = System.Windows.Forms.DockStyle.Fill;
             this.panel2.Location = new System.Drawing.Point(0, 0);
             this.panel2.Name = "panel2";
@@ -106,15 +106,16 @@ namespace TaldeLia
             // Dailer
             // 
             this.Dailer.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.Dailer.BackColor = System.Drawing.Color.FromArgb(26, 32, 53);
-            this.Dailer.Location = new System.Drawing.Point(screenWidth - 365, 0);
+            this.Dailer.BackColor = System.Drawing.Color.Gainsboro;
+            this.Dailer.Location = new System.Drawing.Point(screenWidth - 385, 0);
             this.Dailer.Name = "Dailer";
-            this.Dailer.Size = new System.Drawing.Size(360, screenHeight - 100);
+            this.Dailer.Size = new System.Drawing.Size(380, screenHeight - 100);
             this.Dailer.Paint += new System.Windows.Forms.PaintEventHandler(this.Dailer_Paint);
             this.Dailer.Controls.Add(this.userdp);
             this.Dailer.Controls.Add(this.userName);
             this.Dailer.Controls.Add(this.userStatus);
             this.Dailer.Controls.Add(this.loginext);
+            this.Dailer.Controls.Add(this.btn3Mike);
             this.Dailer.Controls.Add(this.label1);
             this.Dailer.Controls.Add(this.panel19);
             this.Dailer.Controls.Add(this.panel16);
@@ -125,7 +126,6 @@ namespace TaldeLia
             this.Dailer.Controls.Add(this.trackBar1Speaker);
             this.Dailer.Controls.Add(this.pictureBoxMic);
             this.Dailer.Controls.Add(this.trackBarMicrophone);
-            this.Dailer.Controls.Add(this.btn3Mike);
             this.Dailer.Controls.Add(this.pictureBoxRinger);
             this.Dailer.Controls.Add(this.trackBarRinger);
             this.Dailer.Controls.Add(this.panel1);
@@ -150,7 +150,6 @@ namespace TaldeLia
             // 
             this.userName.AutoSize = true;
             this.userName.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold);
-            this.userName.ForeColor = System.Drawing.Color.White;
             this.userName.Location = new System.Drawing.Point(64, 12);
             this.userName.Name = "userName";
             // 
@@ -158,22 +157,30 @@ namespace TaldeLia
             // 
             this.userStatus.AutoSize = true;
             this.userStatus.Font = new System.Drawing.Font("Segoe UI", 9F);
-            this.userStatus.ForeColor = System.Drawing.Color.Gold;
             this.userStatus.Location = new System.Drawing.Point(64, 36);
             this.userStatus.Name = "userStatus";
             // 
             // loginext
             // 
             this.loginext.AutoSize = true;
-            this.loginext.ForeColor = System.Drawing.Color.White;
-            this.loginext.Location = new System.Drawing.Point(300, 12);
+            this.loginext.Location = new System.Drawing.Point(250, 36);
             this.loginext.Name = "loginext";
             this.loginext.Click += new System.EventHandler(this.loginext_Click);
+            // 
+            // btn3Mike
+            // 
+            this.btn3Mike.BackColor = System.Drawing.Color.Green;
+            this.btn3Mike.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btn3Mike.Image = global::TaldeLia.Properties.Resources.icons8_mike_30__1_;
+            this.btn3Mike.Location = new System.Drawing.Point(320, 12);
+            this.btn3Mike.Name = "btn3Mike";
+            this.btn3Mike.Size = new System.Drawing.Size(36, 36);
+            this.btn3Mike.UseVisualStyleBackColor = false;
+            this.btn3Mike.Click += new System.EventHandler(this.btn3Mike_Click);
             // 
             // label1
             // 
             this.label1.Font = new System.Drawing.Font("Segoe UI", 11F, System.Drawing.FontStyle.Bold);
-            this.label1.ForeColor = System.Drawing.Color.White;
             this.label1.Location = new System.Drawing.Point(10, 62);
             this.label1.Name = "label1";
             this.label1.Size = new System.Drawing.Size(340, 22);
@@ -193,7 +200,6 @@ namespace TaldeLia
             // 
             this.lableContactName.AutoSize = true;
             this.lableContactName.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold);
-            this.lableContactName.ForeColor = System.Drawing.Color.White;
             this.lableContactName.Location = new System.Drawing.Point(65, 11);
             this.lableContactName.Name = "lableContactName";
             // 
@@ -201,7 +207,7 @@ namespace TaldeLia
             // 
             this.labelContact.AutoSize = true;
             this.labelContact.Font = new System.Drawing.Font("Segoe UI", 9F);
-            this.labelContact.ForeColor = System.Drawing.Color.LightSkyBlue;
+            this.labelContact.ForeColor = System.Drawing.Color.SteelBlue;
             this.labelContact.Location = new System.Drawing.Point(65, 35);
             this.labelContact.Name = "labelContact";
             // 
@@ -209,7 +215,6 @@ namespace TaldeLia
             // 
             this.duration.AutoSize = true;
             this.duration.Font = new System.Drawing.Font("Segoe UI", 9F);
-            this.duration.ForeColor = System.Drawing.Color.White;
             this.duration.Location = new System.Drawing.Point(250, 35);
             this.duration.Name = "duration";
             // Video surface (335x205), shown only during a video call; DashBoard_Load adds it to Dailer.
@@ -243,7 +248,7 @@ namespace TaldeLia
             // 
             // dropDownbtn
             // 
-            this.dropDownbtn.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.dropDownbtn.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.dropDownbtn.Depth = 0;
             this.dropDownbtn.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.dropDownbtn.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold);
@@ -260,7 +265,7 @@ namespace TaldeLia
             // 
             // buttonBackspace
             // 
-            this.buttonBackspace.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.buttonBackspace.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.buttonBackspace.Depth = 0;
             this.buttonBackspace.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.buttonBackspace.Font = new System.Drawing.Font("Segoe UI", 12F, System.Drawing.FontStyle.Bold);
@@ -299,7 +304,7 @@ namespace TaldeLia
             // 
             // btndail1
             // 
-            this.btndail1.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail1.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail1.Depth = 0;
             this.btndail1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail1.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -316,7 +321,7 @@ namespace TaldeLia
             // 
             // btndail4
             // 
-            this.btndail4.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail4.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail4.Depth = 0;
             this.btndail4.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail4.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -333,7 +338,7 @@ namespace TaldeLia
             // 
             // btndail7
             // 
-            this.btndail7.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail7.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail7.Depth = 0;
             this.btndail7.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail7.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -350,7 +355,7 @@ namespace TaldeLia
             // 
             // btndailStar
             // 
-            this.btndailStar.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailStar.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailStar.Depth = 0;
             this.btndailStar.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailStar.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -367,7 +372,7 @@ namespace TaldeLia
             // 
             // btndailR
             // 
-            this.btndailR.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailR.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailR.Depth = 0;
             this.btndailR.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailR.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -395,7 +400,7 @@ namespace TaldeLia
             // 
             // btndail2
             // 
-            this.btndail2.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail2.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail2.Depth = 0;
             this.btndail2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail2.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -412,7 +417,7 @@ namespace TaldeLia
             // 
             // btndail5
             // 
-            this.btndail5.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail5.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail5.Depth = 0;
             this.btndail5.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail5.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -429,7 +434,7 @@ namespace TaldeLia
             // 
             // btndail8
             // 
-            this.btndail8.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail8.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail8.Depth = 0;
             this.btndail8.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail8.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -446,7 +451,7 @@ namespace TaldeLia
             // 
             // btndailZero
             // 
-            this.btndailZero.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailZero.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailZero.Depth = 0;
             this.btndailZero.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailZero.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -463,7 +468,7 @@ namespace TaldeLia
             // 
             // btndailPlus
             // 
-            this.btndailPlus.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailPlus.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailPlus.Depth = 0;
             this.btndailPlus.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailPlus.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -491,7 +496,7 @@ namespace TaldeLia
             // 
             // btndail3
             // 
-            this.btndail3.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail3.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail3.Depth = 0;
             this.btndail3.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail3.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -508,7 +513,7 @@ namespace TaldeLia
             // 
             // btndail6
             // 
-            this.btndail6.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail6.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail6.Depth = 0;
             this.btndail6.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail6.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -525,7 +530,7 @@ namespace TaldeLia
             // 
             // btndail9
             // 
-            this.btndail9.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndail9.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndail9.Depth = 0;
             this.btndail9.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndail9.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -542,7 +547,7 @@ namespace TaldeLia
             // 
             // btndailHash
             // 
-            this.btndailHash.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailHash.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailHash.Depth = 0;
             this.btndailHash.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailHash.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -559,7 +564,7 @@ namespace TaldeLia
             // 
             // btndailC
             // 
-            this.btndailC.BackColor = System.Drawing.Color.FromArgb(45, 52, 80);
+            this.btndailC.BackColor = System.Drawing.Color.FromArgb(55, 71, 79);
             this.btndailC.Depth = 0;
             this.btndailC.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btndailC.Font = new System.Drawing.Font("Segoe UI", 14F, System.Drawing.FontStyle.Bold);
@@ -620,17 +625,6 @@ namespace TaldeLia
             this.trackBarMicrophone.TickFrequency = 10;
             this.trackBarMicrophone.Value = 50;
             this.trackBarMicrophone.Scroll += new System.EventHandler(this.trackBarMicrophone_Scroll);
-            // 
-            // btn3Mike
-            // 
-            this.btn3Mike.BackColor = System.Drawing.Color.Green;
-            this.btn3Mike.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.btn3Mike.Image = global::TaldeLia.Properties.Resources.icons8_mike_30__1_;
-            this.btn3Mike.Location = new System.Drawing.Point(314, 555);
-            this.btn3Mike.Name = "btn3Mike";
-            this.btn3Mike.Size = new System.Drawing.Size(36, 36);
-            this.btn3Mike.UseVisualStyleBackColor = false;
-            this.btn3Mike.Click += new System.EventHandler(this.btn3Mike_Click);
             // 
             // pictureBoxRinger
             // 
@@ -801,7 +795,7 @@ namespace TaldeLia
             // DashBoard
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
-            this.BackColor = System.Drawing.Color.FromArgb(26, 32, 53);
+            this.BackColor = System.Drawing.Color.WhiteSmoke;
             this.ClientSize = new System.Drawing.Size(screenWidth, screenHeight);
             this.Controls.Add(this.panel2);
             this.Name = "DashBoard";

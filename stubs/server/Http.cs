@@ -56,6 +56,8 @@ namespace StandInServer
                 using (client)
                 using (var stream = new BufferedStream(client.GetStream()))
                 {
+                    // Replies go straight to the socket: a BufferedStream refuses to write while it holds read-ahead bytes.
+                    Stream raw = client.GetStream();
                     while (true)
                     {
                         string head = ReadHead(stream);
@@ -69,16 +71,15 @@ namespace StandInServer
                             int colon = line.IndexOf(':');
                             if (colon > 0) req.Headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
                         }
-                        if (string.Equals(req.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase)) Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+                        if (string.Equals(req.Header("Expect"), "100-continue", StringComparison.OrdinalIgnoreCase)) Write(raw, "HTTP/1.1 100 Continue\r\n\r\n");
                         req.Body = ReadBody(stream, req);
 
                         var reply = handler(req);
                         byte[] body = Encoding.UTF8.GetBytes(reply.Text);
                         bool close = string.Equals(req.Header("Connection"), "close", StringComparison.OrdinalIgnoreCase) || lines[0].EndsWith("HTTP/1.0");
-                        Write(stream, $"HTTP/1.1 {reply.Code} {Reason(reply.Code)}\r\nContent-Type: {reply.Type}\r\nContent-Length: {body.Length}\r\n"
+                        Write(raw, $"HTTP/1.1 {reply.Code} {Reason(reply.Code)}\r\nContent-Type: {reply.Type}\r\nContent-Length: {body.Length}\r\n"
                             + (close ? "Connection: close\r\n" : "") + "\r\n");
-                        stream.Write(body, 0, body.Length);
-                        stream.Flush();
+                        raw.Write(body, 0, body.Length);
                         if (close) return;
                     }
                 }
