@@ -467,11 +467,16 @@ namespace StandInServer
             return o;
         }
 
-        /// <summary>The outside world rings for a few seconds, then answers.</summary>
+        /// <summary>The outside world rings for a few seconds (180, then its own ringback as early media: 183), then answers.</summary>
         private void RingOutside(Leg o)
         {
             Ringing(o);
             if (o.Peer != null) Ringing(o.Peer);
+            After(Program.Data.OutsideRingSeconds * 500, () =>
+            {
+                var p = o.Peer;
+                if (o.State == "ringing" && p?.Invite != null && p.State == "ringing" && !p.Answered) Respond(p.Invite, 183, "Session Progress");
+            });
             After(Program.Data.OutsideRingSeconds * 1000, () =>
             {
                 if (o.State != "ringing") return;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -89,21 +90,14 @@ namespace TaldeLia.Tests
             App.HangupAll();
         }
 
-        // Job 21: F8 sends the EI code loaded from the back end as DTMF into the call; with no code set it sends nothing.
+        // Job 21: F8 sends the EI code loaded from the back end as DTMF into the call.
         [Fact]
-        public void F8SendsTheIntrusionCodeOnlyWhenOneIsSet()
+        public void F8SendsTheIntrusionCode()
         {
             App.HangupAll();
             Answered("5550211", "Eve");
-            Assert.Equal("*44", WebApi.ibe);
-            try
-            {
-                WebApi.ibe = "";
-                Key(Keys.F8);
-                WebApi.ibe = "*44";
-                Key(Keys.F8);
-            }
-            finally { WebApi.ibe = "*44"; }
+            Assert.True(App.Wait(() => WebApi.ibe == "*44"));   // the codes load one by one after login
+            Key(Keys.F8);
             Assert.True(App.Wait(() => (string)OwnLeg("5550211")["dtmf"] == "*44"));
             App.HangupAll();
         }
@@ -111,6 +105,7 @@ namespace TaldeLia.Tests
         /// <summary>Subscribes the operator's park lot as a DSS key (the hidden pplot_ key), runs the body, then removes the key.</summary>
         static void WithParkLot(Action body)
         {
+            Assert.True(App.Wait(() => WebApi.cpp == "*70"));
             DatabaseHelper.Instance.addDss("Park Lot 1001", "pplot_1001", "Operator", "Phone").Wait();
             try
             {

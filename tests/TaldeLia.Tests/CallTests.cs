@@ -25,7 +25,10 @@ namespace TaldeLia.Tests
         static void Idle()
         {
             App.HangupAll();
-            Assert.True(App.Wait(() => Data.GetCallCount() == 0));
+            // HangupAll returns at once when no call is up; its queued hangup must not meet the next test's call.
+            var ran = new System.Threading.ManualResetEventSlim();
+            TelephonyApplication.ExecuteAsync(ran.Set);
+            Assert.True(ran.Wait(5000) && App.Wait(() => Data.GetCallCount() == 0));
         }
 
         /// <summary>The program's own call (its SIP Call-ID, the PBX's id of the client leg) with that party.</summary>
@@ -218,15 +221,16 @@ namespace TaldeLia.Tests
         public void MakeCallRefusesOnBreakAndRepeats()
         {
             Idle();
+            int before = App.PbxCalls().Count;
             DashBoard.isBreakPausePressed = true;
             try { TelephonyApplication.MakeCall("5551801", false, null, null, "", ""); }
             finally { DashBoard.isBreakPausePressed = false; }
 
-            string id = Dial("5551802");
+            Dial("5551802");
             TelephonyApplication.MakeCall("5551802", false, null, null, "", "");
             System.Threading.Thread.Sleep(500);
-            Assert.Single(App.PbxCalls(), c => (string)c["number"] == "5551802");
-            Assert.DoesNotContain(App.PbxCalls(), c => (string)c["number"] == "5551801");
+            var made = App.PbxCalls().Skip(before).Where(c => (string)c["direction"] == "outside").Select(c => (string)c["number"]);
+            Assert.Equal(new[] { "5551802" }, made);
             Idle();
         }
 

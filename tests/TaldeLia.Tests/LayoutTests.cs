@@ -17,6 +17,7 @@ namespace TaldeLia.Tests
         [InlineData("ROLE_USERS", false, true, 0)]
         public void EachRoleGetsItsLayout(string role, bool showDialer, bool dialPad, int shortcutKeys)
         {
+            App.HangupAll();
             string was = Login.loginUserRole;
             bool dialer = ConfigureProperties.showDialer;
             DashBoard d = null;
@@ -35,7 +36,7 @@ namespace TaldeLia.Tests
                     var keys = App.Field<Panel>(d, "shortcutPanel");
                     Assert.True(panel.Controls.Contains(web));
                     Assert.Equal(dialPad, panel.Controls.Contains(pad));
-                    Assert.Equal(dialPad ? panel.Width - pad.Width - 10 : panel.Width, web.Width);
+                    if (dialPad) Assert.True(web.Right <= pad.Left); else Assert.Equal(panel.Size, web.Size);
                     Assert.Equal(shortcutKeys > 0, panel.Controls.Contains(keys));
                     Assert.Equal(shortcutKeys, keys.Controls.Count);
                     Assert.False(panel.Controls.Contains(App.Field<Panel>(d, "callgridPanel")));

@@ -31,11 +31,28 @@ namespace TaldeLia.Tests
             return App.Ui(() => Clipboard.GetText());
         }
 
+        /// <summary>Ends every call; HangupAll returns at once when none is up, so its queued hangup is waited for too.</summary>
+        internal static void Idle()
+        {
+            App.HangupAll();
+            var ran = new ManualResetEventSlim();
+            TelephonyApplication.ExecuteAsync(ran.Set);
+            ran.Wait(5000);
+            App.Wait(() => TelephonyApplication.activeCallData.GetCallCount() == 0);
+        }
+
+        /// <summary>Runs a handler that re-reads the contacts, and waits until the grid is bound to the new list.</summary>
+        internal static void Reload(string handler)
+        {
+            object before = App.Ui(() => Grid("dataGridViewContacts").DataSource);
+            App.Call(App.Dash, handler, null, EventArgs.Empty);
+            Assert.True(App.Wait(() => App.Ui(() => Grid("dataGridViewContacts").DataSource) != before), "the contacts were not re-read");
+        }
+
         /// <summary>Shows the contacts tab and selects the contact's row, as a click on it does.</summary>
         internal static void SelectContact(string number)
         {
-            App.Call(App.Dash, "ButtonShowContacts_Click", null, EventArgs.Empty);
-            Assert.True(App.Wait(() => Row("dataGridViewContacts", "Contact", number) != null), "no contact row " + number);
+            Reload("ButtonShowContacts_Click");
             App.Ui(() =>
             {
                 Grid("dataGridViewContacts").ClearSelection();
@@ -56,17 +73,17 @@ namespace TaldeLia.Tests
         internal static void AddPdc(string name, string number, string department)
         {
             DatabaseHelper.Instance.InsertPDCContact(name, number, department, "PDC").Wait();
-            App.Call(App.Dash, "btnRefresh_click", null, EventArgs.Empty);
+            Reload("btnRefresh_click");
         }
 
         internal static void RemoveRows(string number)
         {
             DatabaseHelper.Instance.RemoveContact(number).Wait();
-            App.Call(App.Dash, "btnRefresh_click", null, EventArgs.Empty);
+            Reload("btnRefresh_click");
         }
 
-        /// <summary>Runs SQL on the program's database (only to remove rows a test made).</summary>
-        internal static void Sql(string sql, string value)
+        /// <summary>Runs SQL on the program's database (to count rows, or to remove rows a test made).</summary>
+        internal static object Sql(string sql, string value)
         {
             using (var c = new SQLiteConnection("Data Source=" + Path.Combine(AppPaths.GetAppDataRoot(), "phonev2.db")))
             {
@@ -74,7 +91,7 @@ namespace TaldeLia.Tests
                 using (var cmd = new SQLiteCommand(sql, c))
                 {
                     cmd.Parameters.AddWithValue("@v", value);
-                    cmd.ExecuteNonQuery();
+                    return cmd.ExecuteScalar();
                 }
             }
         }
@@ -98,7 +115,17 @@ namespace TaldeLia.Tests
 
         static bool PbxTalksTo(string number) => App.PbxCalls().Any(c => (string)c["number"] == number && (string)c["peerNumber"] == "1001" && (string)c["state"] != "ended");
 
-        static DSS Key(string number) => App.Ui(() => App.Call(App.Dash, "GetExistingDSS", number) as DSS);
+        static bool Cached(string number) => App.Ui(() => App.Dash.cachedBuddy.Any(b => b.Contact == number));
+
+        /// <summary>Remove DSS's own step, once the key's row is back in the reloaded cache.</summary>
+        static void RemoveKey(string number)
+        {
+            App.Wait(() => Cached(number));
+            App.Call(App.Dash, "unsubcribeDSS", number);
+            App.Wait(() => Key(number) == null);
+        }
+
+        static DSS Key(string number) => (DSS)App.Call(App.Dash, "GetExistingDSS", number);
 
         /// <summary>Opens the DSS tab, as often as it takes for the keys to be built from the Dss rows.</summary>
         static DSS OpenDssKey(string number)
@@ -116,7 +143,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void CallGridsShowCallsAndCopyNameAndNumber()
         {
-            App.HangupAll();
+            Idle();
             string caller = App.PbxCall("5551234", "Alice Caller");
             try
             {
@@ -133,7 +160,7 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                App.HangupAll();
+                Idle();
                 try { App.PbxHangup(caller); } catch (Exception) { }
             }
             Assert.True(App.Wait(() => Row("incomingCallGrid", "Number", "5551234") == null && Row("activeCallGrid", "Number", "5550199") == null));
@@ -147,14 +174,15 @@ namespace TaldeLia.Tests
             string caller = App.PbxCall("5557001", "Vip Caller", to: "1005", queue: "q_1_AV", rank: "7");
             try
             {
-                Assert.True(App.Wait(() => App.Ui(() => Grid("urgentCallGrid").Rows.Count) > 0), "no urgent row");
-                var row = App.Ui(() => Grid("urgentCallGrid").Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString()).ToArray());
-                Assert.Equal(new[] { "Vip Caller", "5557001", "7", "AV" }, new[] { row[0], row[1], row[3], row[4] });
+                Assert.True(App.Wait(() => Row("urgentCallGrid", "Number", "5557001") != null), "no urgent row");
+                var row = App.Ui(() => Row("urgentCallGrid", "Number", "5557001").Cells.Cast<DataGridViewCell>().Select(c => c.Value?.ToString()).ToArray());
+                Assert.Equal(new[] { "Vip Caller", "7", "AV" }, new[] { row[0], row[3], row[4] });
                 Assert.Matches(@"^\d\d:\d\d$", row[2]);
-                Assert.Equal("1", App.Ui(() => App.Field<Label>(App.Dash, "avcntlabl").Text));
+                Assert.True(App.Wait(() => App.Ui(() => App.Field<Label>(App.Dash, "avcntlabl").Text) == App.PbxCalls().Count(c =>
+                    (string)c["queue"] == "q_1_AV" && (string)c["extension"] == null && !(bool)c["answered"] && (string)c["state"] != "ended").ToString()), "the AV counter is off");
             }
             finally { App.PbxHangup(caller); }
-            Assert.True(App.Wait(() => App.Ui(() => Grid("urgentCallGrid").Rows.Count) == 0), "the urgent row stayed");
+            Assert.True(App.Wait(() => Row("urgentCallGrid", "Number", "5557001") == null), "the urgent row stayed");
         }
 
         // Job 26: the first load lists the server directory as GDC rows; search narrows the grid; refresh re-reads the
@@ -162,7 +190,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void ContactsListTheDirectoryAndSearchRefreshAndCall()
         {
-            App.HangupAll();
+            Idle();
             var directory = App.Post("/services/api/v2/directory/listAll", null, Login.token)["data"];
             foreach (var d in directory)
             {
@@ -180,8 +208,8 @@ namespace TaldeLia.Tests
             Await(DatabaseHelper.Instance.InsertPDCContact("Refresh Check", "5556301", "", "PDC"));
             try
             {
-                App.Call(App.Dash, "btnRefresh_click", null, EventArgs.Empty);
-                Assert.True(App.Wait(() => Row("dataGridViewContacts", "Contact", "5556301") != null), "refresh did not re-read the store");
+                Reload("btnRefresh_click");
+                Assert.NotNull(Row("dataGridViewContacts", "Contact", "5556301"));
             }
             finally { RemoveRows("5556301"); }
 
@@ -192,7 +220,7 @@ namespace TaldeLia.Tests
                 App.Call(App.Dash, "dataGridViewContacts_CellDoubleClick", Grid("dataGridViewContacts"), new DataGridViewCellEventArgs(0, index));
                 Assert.True(App.Wait(() => PbxTalksTo("5550101")), "the contact was not called");
             }
-            finally { App.HangupAll(); }
+            finally { Idle(); }
         }
 
         // Job 27: the add panel stores a PDC contact for the operator and the list shows it.
@@ -300,7 +328,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void DssKeysShowPresenceAndCall()
         {
-            App.HangupAll();
+            Idle();
             Await(DatabaseHelper.Instance.addDss("Extra Desk", "1005", "Reception", "VOIP"));
             Await(DatabaseHelper.Instance.addDss("Travel Desk", "5550123", "Travel", "VOIP"));
             try
@@ -315,12 +343,12 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                App.HangupAll();
-                App.Call(App.Dash, "unsubcribeDSS", "1005");
-                App.Call(App.Dash, "unsubcribeDSS", "5550123");
+                Idle();
+                RemoveKey("1005");
+                RemoveKey("5550123");
                 App.Call(App.Dash, "ButtonShowContacts_Click", null, EventArgs.Empty);
             }
-            Assert.True(App.Wait(() => DssRows().Count == 0 && Key("1005") == null), "keys left");
+            Assert.True(App.Wait(() => !DssRows().Any(d => d.Contact == "1005" || d.Contact == "5550123")), "Dss rows left");
         }
 
         // Job 33: Add DSS on a contact stores a Dss row, marks the contact and gives a key; Remove DSS takes them away.
@@ -335,10 +363,11 @@ namespace TaldeLia.Tests
                 Assert.Contains(DssRows(), d => d.Contact == "5550102" && d.Name == "Fire Station");
                 OpenDssKey("5550102");
 
+                Assert.True(App.Wait(() => Cached("5550102")));
                 SelectContact("5550102");
                 App.Call(App.Dash, "option2ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.True(App.Wait(() => Key("5550102") == null && Stored("5550102")?.DSS == "0"), "the key stayed");
-                Assert.Empty(DssRows());
+                Assert.DoesNotContain(DssRows(), d => d.Contact == "5550102");
             }
             finally
             {
@@ -352,7 +381,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void CallHistoryShowsTheFinishedCallAndCallsBack()
         {
-            App.HangupAll();
+            Idle();
             string caller = App.PbxCall("5551777", "Carl Cdr");
             try
             {
@@ -372,9 +401,9 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                App.HangupAll();
-                App.Wait(() => Cdrs(Login.loginUserName).Count(c => c.remotePartyName == "5551777") == 2, 5000);
-                Sql("DELETE FROM Cdr WHERE RemotePartyName = @v", "5551777");
+                Idle();
+                App.Wait(() => Cdrs(Login.loginUserName).Count(c => c.remotePartyName == "5551777" || c.remotePartyNumber == "5551777") == 2, 5000);
+                Sql("DELETE FROM Cdr WHERE @v IN (RemotePartyName, RemotePartyNumber)", "5551777");
                 App.Call(App.Dash, "ButtonShowContacts_Click", null, EventArgs.Empty);
             }
         }

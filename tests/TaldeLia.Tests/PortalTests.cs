@@ -70,7 +70,9 @@ namespace TaldeLia.Tests
 
         /// <summary>The program's own side of its latest call to that number, as the PBX saw it.</summary>
         static JToken OwnLeg(string number) =>
-            App.PbxCalls().LastOrDefault(c => (string)c["extension"] == Login.loginExtension && (string)c["number"] == number);
+            App.PbxCalls().LastOrDefault(c => (string)c["extension"] == Login.loginExtension && (string)c["peerNumber"] == number);
+
+        static JToken Leg(string callId) => App.PbxCalls().First(c => (string)c["callId"] == callId);
 
         // Job 40: a non-operator role's portal opens http://domain/embedded/ (a manager's at 0.8 zoom) and, once the
         // page is loaded, gets the login reply's data posted to it.
@@ -90,6 +92,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void ConferenceToggleSwapsTheGridsForTheCalendar()
         {
+            App.HangupAll();
             var d = App.Dash;
             Func<string, bool> shown = name => Ui(() => App.Field<Panel>(d, "panel2").Controls.Contains(App.Field<Control>(d, name)));
             try
@@ -144,9 +147,10 @@ namespace TaldeLia.Tests
             {
                 PagePosts(d, "{'EventType':'DSS Call','Data':'5550151'}");
                 Assert.True(App.Wait(() => (bool)OwnLeg("5550151")["answered"], 10000));
+                string own = (string)OwnLeg("5550151")["callId"];
                 PagePosts(d, "{'EventType':'Drag and Drop Call','Data':'5550152'}");
-                Assert.True(App.Wait(() => (string)OwnLeg("5550151")["reason"] == "transferred"));
-                Assert.Contains(App.PbxCalls(), c => (string)c["number"] == "5550152" && (string)c["peerNumber"] == "5550151");
+                Assert.True(App.Wait(() => (string)Leg(own)["reason"] == "transferred"));
+                Assert.Contains(App.PbxCalls(), c => (string)c["number"] == "5550151" && (string)c["peerNumber"] == "5550152");
             }
             finally { App.HangupAll(); }
         }
@@ -206,11 +210,12 @@ namespace TaldeLia.Tests
             {
                 PagePosts(d, "{'EventType':'ConnectBarging','Data':{'ContactNumber':'5550171','SessionUuid':'sess-71','Type':'2'}}");
                 Assert.True(App.Wait(() => OwnLeg("5550171") != null));
-                Assert.Contains("X-operatordialinbargin: 5550171", OwnLeg("5550171")["headers"].Select(h => (string)h));
-                Assert.True(App.Wait(() => ((string)OwnLeg("5550171")["dtmf"]).StartsWith("2"), 10000));
+                var leg = OwnLeg("5550171");
+                Assert.Contains("X-operatordialinbargin: 5550171", leg["headers"].Select(h => (string)h));
+                Assert.True(App.Wait(() => ((string)Leg((string)leg["callId"])["dtmf"]).StartsWith("2"), 10000));
 
                 PagePosts(d, "{'EventType':'DisConnectBarging','Data':'sess-71'}");
-                Assert.True(App.Wait(() => (string)OwnLeg("5550171")["state"] == "ended"));
+                Assert.True(App.Wait(() => (string)Leg((string)leg["callId"])["state"] == "ended"));
                 Assert.True(App.Wait(() => Browser(d, "scriptLog").Contains("{\"EventType\":\"DisConnectBargingCall\",\"Data\":{\"Value\":\"sess-71\"}}")));
             });
         }
@@ -219,6 +224,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void ActivityButtonTogglesTheActivityList()
         {
+            App.HangupAll();
             var list = App.Ui(() => App.Field<ListBox>(App.Dash, "listBox1"));
             Func<bool> click = () => App.Ui(() => { App.Field<Button>(App.Dash, "userActivity").PerformClick(); return list.Visible; });
             Assert.True(click());
@@ -230,6 +236,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void OldPanelButtonsAndResync()
         {
+            App.HangupAll();
             var d = App.Dash;
             Func<string, bool> visible = name => App.Field<Panel>(d, name).Visible;
             try

@@ -77,16 +77,29 @@ namespace TaldeLia.Tests
             });
         }
 
-        // Job 6: once a mode is chosen, the agent's status label follows what the server holds for the agent, in yellow.
+        // Job 6: once a mode is chosen, the agent's status label follows what the server holds for the agent, in
+        // yellow; when the back end cannot be reached it says so in red.
         [Fact]
         public void AgentSeesLiveStatus()
         {
+            string domain = ConfigureProperties.domain;
             AsAgent(ag =>
             {
                 Menu(ag, "Manual Dial");
                 Assert.True(App.Wait(() => Text(ag, "userStatus") == ("Manual Dial", Color.Yellow)));
                 App.Post("/services/api/v2/agentStatus/create", new { status = "Wrap Up" }, Login.token);
                 Assert.True(App.Wait(() => Text(ag, "userStatus") == ("Wrap Up", Color.Yellow)));
+                try
+                {
+                    StopStatusPolling();
+                    ConfigureProperties.domain = "127.0.0.1:1";
+                    Menu(ag, "Manual Dial");
+                    Assert.True(App.Wait(() => Text(ag, "userStatus") == ("Network Unreachable", Color.Red)));
+                }
+                finally
+                {
+                    ConfigureProperties.domain = domain;
+                }
             });
         }
 
@@ -104,7 +117,7 @@ namespace TaldeLia.Tests
                 Assert.True(App.Wait(() => ServerStatus() == "Manual Dial"));
                 Assert.Equal("Manual", Text(App.Dash, "userStatus").Text);
                 string id = App.PbxCall("5550101", "Mode Caller");
-                Assert.True(App.Wait(() => App.PbxCalls().Any(c => (string)c["callId"] == id && (string)c["reason"] == "603")));
+                Assert.True(App.Wait(() => App.PbxCalls().Any(c => (string)c["callId"] == id && (string)c["reason"] == "Decline")));
 
                 Menu(App.Dash, "Set Status", "Break");
                 Assert.True(App.SawBox("operator is on Break"));
@@ -127,7 +140,7 @@ namespace TaldeLia.Tests
             finally
             {
                 App.SetField(NetworkMonitor.Instance, "isNetworkUp", true);
-                if (DashBoard.isBreakPausePressed || DashBoard.isManualDialPressed) Menu(App.Dash, "Set Status", "Available");
+                Available();
             }
         }
 
@@ -155,7 +168,7 @@ namespace TaldeLia.Tests
             finally
             {
                 foreach (var kv in saved) map[kv.Key] = kv.Value;
-                Menu(App.Dash, "Set Status", "Available");
+                Available();
                 App.Dash.fetchOperatorQueueStatus();
                 App.Wait(() => QueueBoxes(b => b.Checked));
             }
@@ -177,41 +190,56 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                Menu(App.Dash, "Set Status", "Available");
+                Available();
             }
         }
 
+        static DashBoard agent;
+
         /// <summary>Runs body against an agent dashboard shown the way the agent's login shows it, then puts the
-        /// operator's dashboard, role, break list and agent-status poller back.</summary>
+        /// operator's dashboard, role, break list, agent-status poller and mode back. The agent dashboard is built once
+        /// and only hidden: every dashboard's GUI thread serves the one static update queue.</summary>
         static void AsAgent(Action<DashBoard> body)
         {
-            DashBoard oc = TelephonyApplication.dashBoard, ag = null;
+            DashBoard oc = TelephonyApplication.dashBoard;
             var breaks = TelephonyApplication.breakList.ToList();
             try
             {
                 Login.loginUserRole = "ROLE_AGENT";
-                ag = App.Ui(() => new DashBoard());
-                TelephonyApplication.dashBoard = ag;
+                agent = agent ?? App.Ui(() => new DashBoard());
+                TelephonyApplication.dashBoard = agent;
                 TelephonyApplication.showDashBoard();
-                body(ag);
+                body(agent);
             }
             finally
             {
-                App.Ui(() =>
-                {
-                    App.Field<Timer>(typeof(WebApi), "apiTimer")?.Stop();
-                    App.SetField(typeof(WebApi), "apiTimer", null);
-                });
-                App.Wait(() => !App.Field<bool>(typeof(WebApi), "isRequestRunning"));
+                StopStatusPolling();
                 Login.loginUserRole = "ROLE_OCADMIN";
                 TelephonyApplication.dashBoard = oc;
                 TelephonyApplication.breakList.Clear();
                 TelephonyApplication.breakList.AddRange(breaks);
-                App.Ui(() => ag?.Dispose());
-                DashBoard.isStartCallPressed = DashBoard.isManualDialPressed = DashBoard.isBreakPausePressed = false;
-                TelephonyApplication.webApi.setAvailableMode();
-                App.Wait(() => ServerStatus() == "Auto Dial");
+                App.Ui(() => agent?.Hide());
+                DashBoard.isStartCallPressed = false;
+                Available();
             }
+        }
+
+        /// <summary>Stops and drops the agent-status poller, which only a first mode choice starts.</summary>
+        static void StopStatusPolling()
+        {
+            App.Ui(() =>
+            {
+                App.Field<Timer>(typeof(WebApi), "apiTimer")?.Stop();
+                App.SetField(typeof(WebApi), "apiTimer", null);
+            });
+            App.Wait(() => !App.Field<bool>(typeof(WebApi), "isRequestRunning"));
+        }
+
+        /// <summary>Puts the operator back in Available mode through the menu and waits for the server to follow.</summary>
+        static void Available()
+        {
+            Menu(App.Dash, "Set Status", "Available");
+            App.Wait(() => ServerStatus() == "Auto Dial");
         }
 
         /// <summary>Opens the avatar menu of the dashboard and clicks the item at the end of the path.</summary>
