@@ -160,7 +160,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void CdrRowsRecordDirectionAnswerAndDuration()
         {
-            Idle();
+            App.HangupAll();
             var data = TelephonyApplication.activeCallData;
             string missed = App.PbxCall("5553101", "Missed Caller");
             try
@@ -170,7 +170,7 @@ namespace TaldeLia.Tests
                 App.Ui(() => TelephonyApplication.MakeCall("5553102", false, null, null, "", ""));
                 Assert.True(App.Wait(() => Numbers(data.getActualTalkingCall()).Contains("5553102"), 15000), "not answered");
                 System.Threading.Thread.Sleep(1500);
-                Idle();
+                App.HangupAll();
                 Assert.True(App.Wait(() => Cdr("5553101") != null && Cdr("5553102") != null), "no CDRs");
 
                 var i = Cdr("5553101");
@@ -183,7 +183,7 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                Idle();
+                App.HangupAll();
                 foreach (string number in new[] { "5553101", "5553102" })
                     Sql("DELETE FROM Cdr WHERE @v IN (RemotePartyName, RemotePartyNumber)", number);
             }

@@ -31,16 +31,6 @@ namespace TaldeLia.Tests
             return App.Ui(() => Clipboard.GetText());
         }
 
-        /// <summary>Ends every call; HangupAll returns at once when none is up, so its queued hangup is waited for too.</summary>
-        internal static void Idle()
-        {
-            App.HangupAll();
-            var ran = new ManualResetEventSlim();
-            TelephonyApplication.ExecuteAsync(ran.Set);
-            ran.Wait(5000);
-            App.Wait(() => TelephonyApplication.activeCallData.GetCallCount() == 0);
-        }
-
         /// <summary>Runs a handler that re-reads the contacts, and waits until the grid is bound to the new list.</summary>
         internal static void Reload(string handler)
         {
@@ -143,7 +133,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void CallGridsShowCallsAndCopyNameAndNumber()
         {
-            Idle();
+            App.HangupAll();
             string caller = App.PbxCall("5551234", "Alice Caller");
             try
             {
@@ -160,7 +150,7 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                Idle();
+                App.HangupAll();
                 try { App.PbxHangup(caller); } catch (Exception) { }
             }
             Assert.True(App.Wait(() => Row("incomingCallGrid", "Number", "5551234") == null && Row("activeCallGrid", "Number", "5550199") == null));
@@ -190,7 +180,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void ContactsListTheDirectoryAndSearchRefreshAndCall()
         {
-            Idle();
+            App.HangupAll();
             var directory = App.Post("/services/api/v2/directory/listAll", null, Login.token)["data"];
             foreach (var d in directory)
             {
@@ -220,7 +210,7 @@ namespace TaldeLia.Tests
                 App.Call(App.Dash, "dataGridViewContacts_CellDoubleClick", Grid("dataGridViewContacts"), new DataGridViewCellEventArgs(0, index));
                 Assert.True(App.Wait(() => PbxTalksTo("5550101")), "the contact was not called");
             }
-            finally { Idle(); }
+            finally { App.HangupAll(); }
         }
 
         // Job 27: the add panel stores a PDC contact for the operator and the list shows it.
@@ -328,7 +318,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void DssKeysShowPresenceAndCall()
         {
-            Idle();
+            App.HangupAll();
             Await(DatabaseHelper.Instance.addDss("Extra Desk", "1005", "Reception", "VOIP"));
             Await(DatabaseHelper.Instance.addDss("Travel Desk", "5550123", "Travel", "VOIP"));
             try
@@ -343,7 +333,7 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                Idle();
+                App.HangupAll();
                 RemoveKey("1005");
                 RemoveKey("5550123");
                 App.Call(App.Dash, "ButtonShowContacts_Click", null, EventArgs.Empty);
@@ -381,7 +371,7 @@ namespace TaldeLia.Tests
         [Fact]
         public void CallHistoryShowsTheFinishedCallAndCallsBack()
         {
-            Idle();
+            App.HangupAll();
             string caller = App.PbxCall("5551777", "Carl Cdr");
             try
             {
@@ -401,7 +391,7 @@ namespace TaldeLia.Tests
             }
             finally
             {
-                Idle();
+                App.HangupAll();
                 App.Wait(() => Cdrs(Login.loginUserName).Count(c => c.remotePartyName == "5551777" || c.remotePartyNumber == "5551777") == 2, 5000);
                 Sql("DELETE FROM Cdr WHERE @v IN (RemotePartyName, RemotePartyNumber)", "5551777");
                 App.Call(App.Dash, "ButtonShowContacts_Click", null, EventArgs.Empty);
