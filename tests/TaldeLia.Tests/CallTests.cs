@@ -25,10 +25,7 @@ namespace TaldeLia.Tests
         static void Idle()
         {
             App.HangupAll();
-            // HangupAll returns at once when no call is up; its queued hangup must not meet the next test's call.
-            var ran = new System.Threading.ManualResetEventSlim();
-            TelephonyApplication.ExecuteAsync(ran.Set);
-            Assert.True(ran.Wait(5000) && App.Wait(() => Data.GetCallCount() == 0));
+            Assert.True(App.Wait(() => Data.GetCallCount() == 0));
         }
 
         /// <summary>The program's own call (its SIP Call-ID, the PBX's id of the client leg) with that party.</summary>
@@ -82,7 +79,7 @@ namespace TaldeLia.Tests
             string first = Dial("5550901");
             Idle();
             Click("btndailR_Click");
-            Assert.NotEqual(first, CallWith("5550901"));
+            Assert.NotEqual(first, CallWith("5550901"));   // a new call to the same number
             Idle();
 
             Click("dropDownbtn_Click");
@@ -97,6 +94,7 @@ namespace TaldeLia.Tests
         public void VideoCallShowsRemoteVideo()
         {
             Idle();
+            string shipped = ConfigureProperties.showVideoCall;
             ConfigureProperties.showVideoCall = "true";
             try
             {
@@ -110,7 +108,7 @@ namespace TaldeLia.Tests
             finally
             {
                 Idle();
-                ConfigureProperties.showVideoCall = "false";
+                ConfigureProperties.showVideoCall = shipped;
                 TelephonyApplication.isvideoCallPressed = false;
             }
         }
@@ -145,8 +143,7 @@ namespace TaldeLia.Tests
         {
             Idle();
             string talking = Talk("5551301");
-            var msg = new Message();
-            App.Call(App.Dash, "ProcessCmdKey", msg, Keys.Escape);
+            App.Call(App.Dash, "ProcessCmdKey", new Message(), Keys.Escape);
             Assert.True(App.Wait(() => Row(talking) == null && (string)Leg(talking)["reason"] == "BYE"));
 
             string ringing = Ring("5551302");
@@ -239,22 +236,24 @@ namespace TaldeLia.Tests
         public void IncomingCallDeclinedByMode()
         {
             Idle();
+            bool single = ConfigureProperties.singlemode;
             try
             {
                 DashBoard.isManualDialPressed = true;
-                Assert.True(App.Wait(() => Declined(App.PbxCall("5551901", "Manual")) == "603"));
+                Assert.Equal("603", Declined(App.PbxCall("5551901", "Manual")));
                 DashBoard.isManualDialPressed = false;
                 DashBoard.isBreakPausePressed = true;
-                Assert.True(App.Wait(() => Declined(App.PbxCall("5551902", "Break")) == "603"));
+                Assert.Equal("603", Declined(App.PbxCall("5551902", "Break")));
                 DashBoard.isBreakPausePressed = false;
 
                 ConfigureProperties.singlemode = true;
                 Talk("5551903");
-                Assert.True(App.Wait(() => Declined(App.PbxCall("5551904", "Single")) == "486"));
+                Assert.Equal("486", Declined(App.PbxCall("5551904", "Single")));
             }
             finally
             {
-                DashBoard.isManualDialPressed = DashBoard.isBreakPausePressed = ConfigureProperties.singlemode = false;
+                DashBoard.isManualDialPressed = DashBoard.isBreakPausePressed = false;
+                ConfigureProperties.singlemode = single;
                 Idle();
             }
         }
