@@ -12,7 +12,7 @@ export MONO_IOMAP=all
 passed=0 failed=0
 run() {
   local out; out=$(mktemp)
-  local cmd=(mono "$runner" tests/TaldeLia.Tests/bin/Release/net48/TaldeLia.Tests.dll -noshadow -parallel none -verbose "$@")
+  local cmd=(mono --debug "$runner" tests/TaldeLia.Tests/bin/Release/net48/TaldeLia.Tests.dll -noshadow -parallel none -verbose "$@")
   [ -n "$DISPLAY" ] || cmd=(xvfb-run -a -s "-screen 0 1600x900x24" "${cmd[@]}")
   setsid "${cmd[@]}" > "$out" 2>&1 &
   local pid=$! waited=0

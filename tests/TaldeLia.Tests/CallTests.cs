@@ -286,7 +286,7 @@ namespace TaldeLia.Tests
 
             App.Call(App.Dash, "incomingCallGrid_CellDoubleClick", null, new DataGridViewCellEventArgs(0, 0));
             Assert.True(App.Wait(() => State(plain) == "Talking" && PbxState(urgent) == "held"));
-            Assert.Equal(urgent, (string)Data.getHoldCallsData().Single()["CallID"]);
+            Assert.True(App.Wait(() => (string)Data.getHoldCallsData().Single()["CallID"] == urgent));
             Assert.Equal(plain, (string)Data.getActualTalkingCall().Single()["CallID"]);
             Assert.Empty(Data.getRinginCallsData());
             Assert.True(App.Wait(() => TelephonyApplication.callSummary.answeredCalls() == 1 && TelephonyApplication.callSummary.getCallsOnHold() == 1));
