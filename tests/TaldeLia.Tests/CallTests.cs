@@ -284,6 +284,7 @@ namespace TaldeLia.Tests
             Assert.True(App.Wait(() => State(urgent) == "Talking" && PbxState(urgent) == "talking"));
             Assert.Equal(plain, (string)Data.getRinginCallsData().Single()["CallID"]);
 
+            Assert.True(App.Wait(() => App.Ui(() => App.Field<DataGridView>(App.Dash, "incomingCallGrid").Rows[0].Cells["CallID"].Value as string) == plain));
             App.Call(App.Dash, "incomingCallGrid_CellDoubleClick", null, new DataGridViewCellEventArgs(0, 0));
             Assert.True(App.Wait(() => State(plain) == "Talking" && PbxState(urgent) == "held"));
             Assert.True(App.Wait(() => (string)Data.getHoldCallsData().Single()["CallID"] == urgent));
