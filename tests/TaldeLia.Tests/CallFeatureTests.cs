@@ -33,7 +33,6 @@ namespace TaldeLia.Tests
 
         static DataRow Row(ActiveCall call) => TelephonyApplication.activeCallData.getOperatorsCallsData(call.getInfo().callIdString).First();
 
-        static void Key(Keys key) => App.Call(App.Dash, "Form_KeyDown", App.Dash, new KeyEventArgs(key));
 
         // Job 18: with one call held and one answered, the conference button takes the held call back and bridges
         // the two calls' audio both ways; both rows show Conference.
@@ -97,7 +96,7 @@ namespace TaldeLia.Tests
             App.HangupAll();
             Answered("5550211", "Eve");
             Assert.True(App.Wait(() => WebApi.ibe == "*44"));   // the codes load one by one after login
-            Key(Keys.F8);
+            App.Key(Keys.F8);
             Assert.True(App.Wait(() => (string)OwnLeg("5550211")["dtmf"] == "*44"));
             App.HangupAll();
         }
@@ -136,7 +135,7 @@ namespace TaldeLia.Tests
             {
                 string outside = Answered("5550221", "Pam").outside;
 
-                Key(Keys.F11);
+                App.Key(Keys.F11);
 
                 Assert.True(App.Wait(() => (string)Leg(outside)["state"] == "parked"));
                 Assert.Equal("1001", (string)Leg(outside)["parkedIn"]);

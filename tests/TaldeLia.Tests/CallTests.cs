@@ -19,7 +19,6 @@ namespace TaldeLia.Tests
         static string PbxState(string id) => (string)Leg(id)?["state"];
         static string Text(string control) => App.Ui(() => App.Field<Control>(App.Dash, control).Text);
         static void Click(string handler) => App.Call(App.Dash, handler, null, EventArgs.Empty);
-        static void Key(Keys key) => App.Call(App.Dash, "Form_KeyDown", App.Dash, new KeyEventArgs(key));
 
         /// <summary>Ends every call and waits until the call table has let go of them too.</summary>
         static void Idle()
@@ -175,7 +174,7 @@ namespace TaldeLia.Tests
             string held = Talk("5551501");
             string consult = Dial("5551502");
             Assert.True(App.Wait(() => PbxState(held) == "held" && TelephonyApplication.callSummary.getInProgressCalls() == 1, 3000));
-            Key(Keys.F5);
+            App.Key(Keys.F5);
             Assert.True(App.Wait(() => Row(consult) == null && PbxState(consult) == "ended" && PbxState(held) == "talking"));
             Idle();
         }
@@ -280,7 +279,7 @@ namespace TaldeLia.Tests
             string plain = Ring("5552001");
             string urgent = Ring("5552002", "q_1_AV");
             Assert.Equal(new[] { plain, urgent }, Data.getRinginCallsData().Select(r => (string)r["CallID"]));
-            Key(Keys.F9);
+            App.Key(Keys.F9);
             Assert.True(App.Wait(() => State(urgent) == "Talking" && PbxState(urgent) == "talking"));
             Assert.Equal(plain, (string)Data.getRinginCallsData().Single()["CallID"]);
 
