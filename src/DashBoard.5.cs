@@ -454,7 +454,7 @@ namespace TaldeLia
                 dataGridViewParkedCalls.ColumnHeadersDefaultCellStyle.BackColor = Color.FromArgb(26, 32, 53);
                 dataGridViewParkedCalls.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
                 dataGridViewParkedCalls.ColumnHeadersDefaultCellStyle.Font = new System.Drawing.Font("Segoe UI", 9, FontStyle.Bold);
-                dataGridViewParkedCalls.RowTemplate.Height = 17;
+                dataGridViewParkedCalls.RowTemplate.Height = 18;
                 dataGridViewParkedCalls.RowsDefaultCellStyle.BackColor = Color.FromArgb(229, 228, 226);
                 dataGridViewParkedCalls.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewParkedCalls.ScrollBars = ScrollBars.Vertical;
@@ -653,7 +653,7 @@ namespace TaldeLia
                 dataGridViewCdrs.ColumnHeadersDefaultCellStyle.BackColor = Color.FromArgb(26, 32, 53);
                 dataGridViewCdrs.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
                 dataGridViewCdrs.ColumnHeadersDefaultCellStyle.Font = new System.Drawing.Font("Segoe UI", 9, FontStyle.Bold);
-                dataGridViewCdrs.RowTemplate.Height = 17;
+                dataGridViewCdrs.RowTemplate.Height = 18;
                 dataGridViewCdrs.RowsDefaultCellStyle.BackColor = Color.FromArgb(229, 228, 226);
                 dataGridViewCdrs.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewCdrs.ScrollBars = ScrollBars.Both;

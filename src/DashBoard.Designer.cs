@@ -118,10 +118,10 @@ namespace TaldeLia
             this.Dailer.Controls.Add(this.btn3Mike);
             this.Dailer.Controls.Add(this.label1);
             this.Dailer.Controls.Add(this.panel19);
-            this.Dailer.Controls.Add(this.panel16);
             this.Dailer.Controls.Add(this.paneldailerTextbox);
             this.Dailer.Controls.Add(this.paneldailerNumbers);
             this.Dailer.Controls.Add(this.paneldailerCallbuttons);
+            this.Dailer.Controls.Add(this.panel16);
             this.Dailer.Controls.Add(this.pictureBoxSpeaker);
             this.Dailer.Controls.Add(this.trackBar1Speaker);
             this.Dailer.Controls.Add(this.pictureBoxMic);

@@ -91,6 +91,7 @@ namespace TaldeLia
                 pjsua2xamarin.TelephonyApplication.webApi.SetLoginMode();
                 pjsua2xamarin.TelephonyApplication.webApi.loadActionableCode();
                 pjsua2xamarin.TelephonyApplication.dashBoard.FetchAvailableDefaultAudioDevice();
+                pjsua2xamarin.TelephonyApplication.InitializeAudioDevice();
                 // The break reasons fill the agent's Break/Pause menu.
                 if (loginUserRole == "ROLE_AGENT")
                 {

@@ -12,7 +12,8 @@ namespace Microsoft.Web.WebView2.WinForms
 {
     public class WebView2 : Control, ISupportInitialize
     {
-        private readonly TextBox address, page, scriptLog, message;
+        private readonly TextBox address, page, scriptLog;
+        private readonly MessageTextBox message;
         private readonly float pageFontSize;
         private double zoomFactor = 1.0;
 
@@ -23,8 +24,8 @@ namespace Microsoft.Web.WebView2.WinForms
             address = new TextBox { ReadOnly = true, Dock = DockStyle.Top };
             scriptLog = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 90 };
             var hint = new Label { Text = "Message from the page (window.chrome.webview.postMessage), Enter sends:", Dock = DockStyle.Bottom, Height = 18 };
-            message = new TextBox { Dock = DockStyle.Bottom };
-            message.KeyDown += Message_KeyDown;
+            message = new MessageTextBox { Dock = DockStyle.Bottom };
+            message.Send = SendMessage;
             // Docking goes from the last control added to the first: the box at the bottom, the page fills the rest.
             // They sit on a panel: Mono gives a multiline TextBox docked Fill straight on a Control one line only.
             var body = new Panel { Dock = DockStyle.Fill };
@@ -74,17 +75,28 @@ namespace Microsoft.Web.WebView2.WinForms
             OnUi(() => scriptLog.AppendText(line + "\r\n"));
         }
 
-        private void Message_KeyDown(object sender, KeyEventArgs e)
+        private void SendMessage()
         {
-            if (e.KeyCode != Keys.Enter)
-                return;
-            e.SuppressKeyPress = true;
             string text = message.Text;
             message.Clear();
             if (CoreWebView2 == null)
                 Log("no page is loaded; not sent: " + text);
             else
                 CoreWebView2.PostWebMessage(text);
+        }
+
+        // The browser gets its own keys: the box takes Enter before the form's ProcessCmdKey sees it.
+        private class MessageTextBox : TextBox
+        {
+            public Action Send;
+
+            protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+            {
+                if (keyData != Keys.Enter)
+                    return base.ProcessCmdKey(ref msg, keyData);
+                Send();
+                return true;
+            }
         }
     }
 }

@@ -30,7 +30,12 @@ namespace TaldeLia.Tests
             File.Delete(pad);
             await DatabaseHelper.Instance.ParkCall("Parked Caller", "5550111", "park-1");
             string id = App.PbxCall("5550112", "Last Caller");
-            Assert.True(App.Wait(() => TelephonyApplication.callSummary.getActiveCalls() == 1));
+            Assert.True(App.Wait(() => TelephonyApplication.activeCallData.getRinginCallsData().Length == 1));
+            // Job 12 in a fresh program: the first call answered after log-in reaches the sound devices, with no error box.
+            var call = ActiveCallManager.Instance.GetCall((string)TelephonyApplication.activeCallData.getRinginCallsData()[0]["CallID"]);
+            App.Call(App.Dash, "buttonAnswer_Click", null, EventArgs.Empty);
+            Assert.True(App.Wait(() => call.audioMedia.Sinks.Contains(TelephonyApplication.audMgr.getPlaybackDevMedia())));
+            Assert.DoesNotContain(App.Boxes, b => b.Contains("Media device"));
             App.Ui(() => App.Field<Control>(App.Dash, "scratchPad").Text = "call back 5550112");
 
             SessionTests.Menu(App.Dash, "Logout");

@@ -32,7 +32,9 @@ namespace TaldeLia.Tests
         {
             var box = App.Field<TextBox>(Web(d), "message");
             box.Text = json.Replace('\'', '"');
-            typeof(Control).GetMethod("OnKeyDown", App.Any).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            // A key goes first to the focused control's ProcessCmdKey, then up to the form's (WM_KEYDOWN).
+            var enter = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+            box.PreProcessMessage(ref enter);
         });
 
         /// <summary>The operator's portal: the web view the conference page shows, set up as the toggle sets it up.</summary>
