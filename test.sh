@@ -2,8 +2,9 @@
 # Builds the program, the stand-ins and the tests, then runs the tests under Mono (inside Xvfb when no display is
 # set): first all but the logout test, then the logout test in a process of its own, since logging out ends the
 # program (arguments given to this script, such as -class NAME, go to one runner instead). The program's own threads
-# outlive the runner's summary, so each run is ended once its summary is out; the counts come from the runner's
-# per-test lines, which the logout run prints before the program exits. Closes with "N passed, N failed".
+# outlive the runner, and the logout run's exit can hang the runner's unloading, so each run is ended once the runner
+# reports the assembly finished; the counts come from the runner's per-test lines, printed before that. Closes with
+# "N passed, N failed".
 set -eo pipefail
 cd "$(dirname "$0")"
 dotnet build TaldeLia.slnx -c Release -nologo -v q
@@ -17,7 +18,7 @@ run() {
   setsid "${cmd[@]}" > "$out" 2>&1 &
   local pid=$! waited=0
   tail -n +1 -f --pid=$pid "$out" | grep -v '\[STARTING\]\|\[FINISHED\]' &
-  while kill -0 $pid 2>/dev/null && ! grep -q 'Total: [0-9]*, Errors' "$out" && [ $waited -lt 1800 ]; do
+  while kill -0 $pid 2>/dev/null && ! grep -q '^  Finished: ' "$out" && [ $waited -lt 1800 ]; do
     sleep 1; waited=$((waited + 1))
   done
   sleep 1; kill -- -$pid 2>/dev/null || true; wait $pid 2>/dev/null || true
