@@ -19,8 +19,8 @@ namespace TaldeLia.Tests
         public PortalTests(App app) { this.app = app; }
 
         // The start form shares the dashboards' UI thread and keeps its handle while another role's dashboard is in place.
-        T Ui<T>(Func<T> f) => (T)app.LoginForm.Invoke(f);
-        void Ui(Action a) => app.LoginForm.Invoke(a);
+        T Ui<T>(Func<T> f) => (T)App.OnUi(app.LoginForm, f);
+        void Ui(Action a) => App.OnUi(app.LoginForm, a);
 
         static Control Web(DashBoard d) => App.Field<Control>(d, "webView21");
 
