@@ -12,8 +12,7 @@ namespace Microsoft.Web.WebView2.WinForms
 {
     public class WebView2 : Control, ISupportInitialize
     {
-        private readonly TextBox address, page, scriptLog;
-        private readonly MessageTextBox message;
+        private readonly TextBox address, page, scriptLog, message;
         private readonly float pageFontSize;
         private double zoomFactor = 1.0;
 
@@ -24,8 +23,7 @@ namespace Microsoft.Web.WebView2.WinForms
             address = new TextBox { ReadOnly = true, Dock = DockStyle.Top };
             scriptLog = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Bottom, Height = 90 };
             var hint = new Label { Text = "Message from the page (window.chrome.webview.postMessage), Enter sends:", Dock = DockStyle.Bottom, Height = 18 };
-            message = new MessageTextBox { Dock = DockStyle.Bottom };
-            message.Send = SendMessage;
+            message = new MessageTextBox { Dock = DockStyle.Bottom, Send = SendMessage };
             // Docking goes from the last control added to the first: the box at the bottom, the page fills the rest.
             // They sit on a panel: Mono gives a multiline TextBox docked Fill straight on a Control one line only.
             var body = new Panel { Dock = DockStyle.Fill };
