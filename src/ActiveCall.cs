@@ -104,7 +104,7 @@ namespace TaldeLia
             catch (Exception ex)
             {
                 // The number is taken off the dialed list on failure so it can be dialed again.
-                TelephonyApplication.currentDialedNumbers.Remove(number);
+                lock (TelephonyApplication.currentDialedNumbers) TelephonyApplication.currentDialedNumbers.Remove(number);
                 // Matches the exception text of a missing audio device, which is shown to the user
                 // as a device problem rather than only logged.
                 if (ex.Message.Contains("A device ID has been used that is out of range for your system"))

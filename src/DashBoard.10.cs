@@ -59,12 +59,12 @@ namespace TaldeLia
                     contactNameFromCall = pjsua2xamarin.TelephonyApplication.lastdialed + "(" + pjsua2xamarin.TelephonyApplication.lastdialed + ")";
                 }
 
-                btnCall.Hide();
-                btnvideocall.Hide();
-                // The dial buttons are hidden for every role, but the call is placed only for
-                // ROLE_OCADMIN or while manual-dial mode is on.
+                // The call is placed, and the dial buttons hidden, only for ROLE_OCADMIN or while
+                // manual-dial mode is on.
                 if (Login.loginUserRole == "ROLE_OCADMIN" || isManualDialPressed)
                 {
+                    btnCall.Hide();
+                    btnvideocall.Hide();
                     pjsua2xamarin.TelephonyApplication.MakeCall(pjsua2xamarin.TelephonyApplication.lastdialed, false, null, null, "", contactNameFromCall);
                     // Unmutes the microphone and resets the mute icon for the new call.
                     this.microphonedevice.AudioEndpointVolume.Mute = false;
@@ -744,7 +744,7 @@ namespace TaldeLia
         public void UpdateButtonColor(BuddyInfo info)
         {
             // Find the button with the specific URL
-            foreach (var control in tabDSSPanel.Controls)
+            foreach (var control in dssStatusPanel.Controls)
             {
                 if (control is Button button)
                 {
@@ -965,7 +965,7 @@ namespace TaldeLia
                             WebRequest request = WebRequest.Create("http://" + ConfigureProperties.domain + "/api/v2/realtime/getBLF");
                             request.Method = "POST";
                             request.ContentType = "application/x-www-form-urlencoded";
-                            string posData = "blfList=" + buddies;
+                            string posData = "blfList=" + Uri.EscapeDataString(buddies);
 
                             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
                             {

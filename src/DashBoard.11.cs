@@ -151,8 +151,9 @@ namespace TaldeLia
 
                 player1.Stop();
                 connectionStartTime = DateTime.Now;
-                // A new timer is created for each confirmed call and replaces the field; the
-                // disconnect branch stops it.
+                // A new timer is created for each confirmed call and replaces the field; the one
+                // it replaces is stopped and disposed first.
+                MyTimer.Dispose();
                 MyTimer = new Timer();
                 MyTimer.Interval = (1000);
                 MyTimer.Tick += new EventHandler((object sender, EventArgs e) =>
@@ -161,6 +162,10 @@ namespace TaldeLia
                     if (!_list.Any())
                     {
                         duration.Text = "";
+                    }
+                    else
+                    {
+                        duration.Text = ChangeSecInTimeFormat((long)res.TotalSeconds);
                     }
                 });
                 MyTimer.Start();
@@ -270,8 +275,9 @@ namespace TaldeLia
             try
             {
                 // Waits for the length of the ringback file. Cancelling from stopRingback throws
-                // TaskCanceledException, which ends the wait early. Either way the finally block
-                // clears IsPlaying so the next PlayRingBack can start again.
+                // TaskCanceledException, which ends the wait early; stopRingback has cleared
+                // IsPlaying then, so the finally block clears it only when the file played to its
+                // end, and never for a newer ringback.
                 await Task.Delay(ringdeviceReader.TotalTime, token);
             }
             catch (TaskCanceledException)
@@ -282,7 +288,7 @@ namespace TaldeLia
             {
                 lock (_RBTlock)
                 {
-                    IsPlaying = false;
+                    if (!token.IsCancellationRequested) IsPlaying = false;
                 }
             }
         }
@@ -347,7 +353,7 @@ namespace TaldeLia
             try
             {
                 (contactgrid.DataSource as DataTable).DefaultView.RowFilter =
-            string.Format("Name LIKE '%{0}%' OR Contact LIKE '%{0}%' OR Department LIKE '%{0}%'", textBox2.Text.Replace("'", "''"));
+            string.Format("Name LIKE '%{0}%' OR Contact LIKE '%{0}%' OR Department LIKE '%{0}%'", System.Text.RegularExpressions.Regex.Replace(textBox2.Text, @"[\[\]*%]", "[$0]").Replace("'", "''"));
             }
             catch(Exception ex)
             {
@@ -386,13 +392,13 @@ namespace TaldeLia
                 try
                 {
                     HttpResponseMessage response = await client.GetAsync(url);
-                    // Non-success status codes throw HttpRequestException and are logged below.
-                    // Other exception types are not caught here.
+                    // Non-success status codes throw HttpRequestException; it and any other failure,
+                    // such as a timeout, are logged below.
                     response.EnsureSuccessStatusCode();
                     string result = await response.Content.ReadAsStringAsync();
                     log.Info("resyncAPIAsync response:" + result);
                 }
-                catch (HttpRequestException e)
+                catch (Exception e)
                 {
                     log.Error("resyncAPIAsync error:" + e.Message);
                 }
@@ -556,7 +562,7 @@ namespace TaldeLia
         }
         private void btnEndcall2_Click(object sender, EventArgs e)
         {
-            if(_list != null)
+            if(TelephonyApplication.currentCall != null)
             {
                 TelephonyApplication.RequestDisconnect(TelephonyApplication.currentCall.uuid);
                 panel16.Hide();
@@ -842,13 +848,11 @@ namespace TaldeLia
                     {
                         if (Login.loginUserRole != "ROLE_OCADMIN")
                         {
-                            // Only non-admin roles follow the ssl setting; the admin calendar URL
-                            // is http in both branches.
                             webView21.CoreWebView2.Navigate("https://" + ConfigureProperties.domain + "/embedded/");
                         }
                         else
                         {
-                            webView21.CoreWebView2.Navigate("http://" + ConfigureProperties.domain + "/loginwithkey/uc.conference.calendar");
+                            webView21.CoreWebView2.Navigate("https://" + ConfigureProperties.domain + "/loginwithkey/uc.conference.calendar");
                         }
                     }
                     else

@@ -379,7 +379,7 @@ namespace TaldeLia
                             // Drag and drop acts only on the current call, as a blind transfer to
                             // the dropped number. With no current call, the drop is only logged.
                             string dragDropNumber = messageData.Data.ToString().Trim();
-                            if (dragDropNumber != null)
+                            if (!string.IsNullOrEmpty(dragDropNumber))
                             {
                                 log.Info("transfer Number: " + dragDropNumber);
                                 if (TelephonyApplication.currentCall != null)
@@ -401,7 +401,7 @@ namespace TaldeLia
                         else if (messageData.EventType == "DSS Call")
                         {
                             string dssPhoneNumber = messageData.Data.ToString().Trim();
-                            if (dssPhoneNumber != null)
+                            if (!string.IsNullOrEmpty(dssPhoneNumber))
                             {
                                 log.Info("dss Number: " + dssPhoneNumber);
                                 string callerName = "";
@@ -424,7 +424,7 @@ namespace TaldeLia
                             {
 
                                 string dailNumber = messageData.Data.ToString().Trim();
-                                if (dailNumber != null)
+                                if (!string.IsNullOrEmpty(dailNumber))
                                 {
                                     log.Info(" Number: " + dailNumber);
                                     string callerName = "";

@@ -369,9 +369,8 @@ namespace TaldeLia
 
                         }
                         // The shared duration label follows whichever talking row comes last in
-                        // the list. It parses AnswerEpoch without the empty check above, so an
-                        // empty value throws here.
-                        if (Equals(activeCallGrid.Rows[count].Cells["Status"].Value, "Talking"))
+                        // the list, with the same empty check as above.
+                        if (Equals(activeCallGrid.Rows[count].Cells["Status"].Value, "Talking") && !string.IsNullOrEmpty((string)dr["AnswerEpoch"]))
                         {
                             duration.Text = TelephonyApplication.sipStackUpdate.GetDurationFromEpoch(long.Parse((string)dr["AnswerEpoch"]));
                         }
@@ -418,7 +417,8 @@ namespace TaldeLia
                             ActiveCall ac = ActiveCallManager.Instance.GetCall(callId);
                             if (ac != null)
                             {
-                                duration.Text = TelephonyApplication.sipStackUpdate.GetDurationFromEpoch(long.Parse((string)holdData[0]["HoldEpoch"]));
+                                if (!string.IsNullOrEmpty((string)holdData[0]["HoldEpoch"]))
+                                    duration.Text = TelephonyApplication.sipStackUpdate.GetDurationFromEpoch(long.Parse((string)holdData[0]["HoldEpoch"]));
                                 lableContactName.Text = string.Format("{0}({1})", holdData[0]["RemotePartyName"], holdData[0]["RemotePartyNumber"]);
 
                                 // These fixed x positions (108, 158, 208) place Mute, UnHold and

@@ -1043,13 +1043,13 @@ namespace TaldeLia
         /// <summary>
         /// Looks for the first two rows reported as in conference. When both still resolve to live
         /// calls, it holds the first and then hands the second to an attended transfer to its own
-        /// number. The work is queued as a GUI update, so it runs after this method has set up its
-        /// result.
+        /// number. The work runs at once on the caller's UI thread up to its pause, so the result
+        /// is set before it is returned.
         /// </summary>
         private bool transferConferenceCall()
         {
             bool isActivate = false;
-            EnqueueGUIUpdate(new Action(async () =>
+            new Action(async () =>
             {
                 try
                 {
@@ -1084,7 +1084,7 @@ namespace TaldeLia
                 {
                     log.Error("An error occurred on transferConferenceCall Error:" + ex);
                 }
-            }));
+            })();
             return isActivate;
         }
 

@@ -350,7 +350,7 @@ namespace TaldeLia
             menu.Items.Add(pasteItem);
 
             textBox1.ContextMenuStrip = menu;
-            scratchPad.ShortcutsEnabled = true; // Ctrl+C/Ctrl+V already work
+            textBox1.ShortcutsEnabled = true; // Ctrl+C/Ctrl+V already work
         }
 
 

@@ -45,8 +45,9 @@ namespace TaldeLia
         {
             try
             {
-                // A new strip and item are built on every right-click. Because the item is new,
-                // the -= before += has nothing to remove.
+                // A new strip and item are built on every right-click, and the previous strip is
+                // disposed. Because the item is new, the -= before += has nothing to remove.
+                contextCdrsMenuStrip1?.Dispose();
                 contextCdrsMenuStrip1 = new ContextMenuStrip();
 
                 option1CdrsToolStripMenuItem = new ToolStripMenuItem("Copy Contact");
@@ -334,8 +335,7 @@ namespace TaldeLia
                 this.btnPDCAdd.TabIndex = 0;
                 this.btnPDCAdd.UseVisualStyleBackColor = true;
                 toolTip.SetToolTip(this.btnPDCAdd, "Add PDC Contact");
-                // This handler is added without being removed first. Every call to this method
-                // adds one more subscription.
+                this.btnPDCAdd.Click -= btnPDCAdd_click;
                 this.btnPDCAdd.Click += btnPDCAdd_click;
 
                 this.btnImportExportCsvFile.FlatStyle = FlatStyle.Flat;
@@ -590,10 +590,9 @@ namespace TaldeLia
                 // Both null and empty come back as an empty field, so the column count of the row
                 // stays the same.
                 if (string.IsNullOrEmpty(value)) return "";
-                // A value is quoted only when it holds a comma or a double quote. Inner quotes are
-                // doubled, so a"b,c becomes "a""b,c". A value holding a line break is written
-                // unquoted.
-                if (value.Contains(",") || value.Contains("\""))
+                // A value is quoted only when it holds a comma, a double quote or a line break.
+                // Inner quotes are doubled, so a"b,c becomes "a""b,c".
+                if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
                 {
                     value = "\"" + value.Replace("\"", "\"\"") + "\"";
                 }

@@ -225,9 +225,9 @@ namespace TaldeLia
                     contactnumber = dataGridViewContacts.Rows[dataGridViewContacts.SelectedRows[0].Index].Cells["Contact"].Value.ToString();
                 }
                 string contactdepartment = this.UpdatecontactDepartment.Text;
-                // The update is refused only when both name and number are empty. An empty name
-                // alone is still saved.
-                if (string.IsNullOrEmpty(contactname) && string.IsNullOrEmpty(contactnumber))
+                // The update is refused when the name or the number is empty, so a stored name is
+                // never overwritten with an empty one.
+                if (string.IsNullOrEmpty(contactname) || string.IsNullOrEmpty(contactnumber))
                 {
                     MessageBox.Show("Please enter Name/Contact to update PDC", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -787,8 +787,8 @@ namespace TaldeLia
                 foreach (var cdr in cdrslist)
                 {
                     int rowIndex = dataGridViewCdrs.Rows.Add(
-                        cdr.remotePartyNumber,
                         cdr.remotePartyName,
+                        cdr.remotePartyNumber,
                         cdr.callStamp,
                         cdr.duration);
                     // Only "IN" and "OUT" get an icon. Any other direction value leaves the icon

@@ -106,19 +106,26 @@ namespace TaldeLia
             // btnRefreshClick redraws.
             EnqueueGUIUpdate(async () =>
             {
-                log.Info("on addPdcContactsData name:" + name + ",contact:" + contact + ",department:" + department + ",directoryType:" + directoryType);
+                try
+                {
+                    log.Info("on addPdcContactsData name:" + name + ",contact:" + contact + ",department:" + department + ",directoryType:" + directoryType);
 
-                await DatabaseHelper.Instance.InsertPDCContact(name, contact, department, directoryType);
+                    await DatabaseHelper.Instance.InsertPDCContact(name, contact, department, directoryType);
 
-                var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
+                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
 
-                // contactlist is replaced, not merged. Its contents are always what the store
-                // returns for the logged-in user.
-                this.contactlist = pdcContacts;
+                    // contactlist is replaced, not merged. Its contents are always what the store
+                    // returns for the logged-in user.
+                    this.contactlist = pdcContacts;
 
-                btnRefreshClick();
+                    btnRefreshClick();
 
 
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format("Error in addPdcContactsData Error:{0}", ex));
+                }
             });
 
         }
@@ -132,16 +139,23 @@ namespace TaldeLia
             // logged-in user, then refresh the grid.
             EnqueueGUIUpdate(async () =>
             {
-                log.Info("on removePdcContactsData contact:" + contact);
+                try
+                {
+                    log.Info("on removePdcContactsData contact:" + contact);
 
-                await DatabaseHelper.Instance.RemoveContact(contact);
+                    await DatabaseHelper.Instance.RemoveContact(contact);
 
-                var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
+                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
 
-                this.contactlist = pdcContacts;
-                btnRefreshClick();
+                    this.contactlist = pdcContacts;
+                    btnRefreshClick();
 
 
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format("Error in removePdcContactsData Error:{0}", ex));
+                }
             });
 
         }
@@ -155,16 +169,23 @@ namespace TaldeLia
             // Same sequence as addPdcContactsData, with an update in place of the insert.
             EnqueueGUIUpdate(async () =>
             {
-                log.Info("on updatePdcContactsData contact:" + contact);
+                try
+                {
+                    log.Info("on updatePdcContactsData contact:" + contact);
 
-                await DatabaseHelper.Instance.UpdateContact(contact, name, department);
+                    await DatabaseHelper.Instance.UpdateContact(contact, name, department);
 
-                var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
+                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
 
-                this.contactlist = pdcContacts;
+                    this.contactlist = pdcContacts;
 
-                btnRefreshClick();
+                    btnRefreshClick();
 
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format("Error in updatePdcContactsData Error:{0}", ex));
+                }
             });
 
         }
@@ -175,20 +196,27 @@ namespace TaldeLia
 
             EnqueueGUIUpdate(async () =>
             {
-                log.Info("on updatePdcContactsDssData contact:" + contact);
+                try
+                {
+                    log.Info("on updatePdcContactsDssData contact:" + contact);
 
-                // Only cachedBuddy is reloaded here, and the grid is not refreshed. Buttons built
-                // from cachedBuddy keep their old state until something redraws them.
-                await DatabaseHelper.Instance.UpdateDss(contact, name, department);
-
-
-                var pdcBuddyDss = await DatabaseHelper.Instance.FetchActiveDSS();
-
-                this.cachedBuddy = pdcBuddyDss;
+                    // Only cachedBuddy is reloaded here, and the grid is not refreshed. Buttons built
+                    // from cachedBuddy keep their old state until something redraws them.
+                    await DatabaseHelper.Instance.UpdateDss(contact, name, department);
 
 
+                    var pdcBuddyDss = await DatabaseHelper.Instance.FetchActiveDSS();
+
+                    this.cachedBuddy = pdcBuddyDss;
 
 
+
+
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format("Error in updatePdcContactsDssData Error:{0}", ex));
+                }
             });
 
         }
@@ -379,7 +407,7 @@ namespace TaldeLia
                 TimeSpan duration = DateTime.Now - connectionStartTime;
 
                 // Update the label to display the elapsed time
-                this.duration.Text = $"{duration.Hours:D2}:{duration.Minutes:D2}:{duration.Seconds:D2}";
+                this.duration.Text = $"{(int)duration.TotalHours:D2}:{duration.Minutes:D2}:{duration.Seconds:D2}";
             }
             catch(Exception ex)
             {

@@ -269,7 +269,7 @@ namespace TaldeLia
                             // capitalisation do not trigger a speed-dial rename.
                             if (dssexists > 0 && !dssName.Equals(contact.Name, StringComparison.OrdinalIgnoreCase))
                             {
-                                UpdateName(contact.Name, contact.Contact);
+                                UpdateName(contact.Name, contact.Contact).Wait();
                                 log.Info("DSS Contact name and GDC Contact name different so updating the dss=" + contact.Contact);
                                 TelephonyApplication.dashBoard.removeandUpdateDSSDataAsync(contact.Contact);
                             }
@@ -312,14 +312,13 @@ namespace TaldeLia
             {
                 using (var transaction = _connection.BeginTransaction())
                 {
-                    var command = new SQLiteCommand(@"INSERT INTO Contacts (name, contact,department,directorytype,directoryuser) VALUES (@name, @contact,@department,@directorytype,@directoryuser) 
+                    using (var command = new SQLiteCommand(@"INSERT INTO Contacts (name, contact,department,directorytype,directoryuser) VALUES (@name, @contact,@department,@directorytype,@directoryuser) 
                                           ON CONFLICT(directoryuser, contact)
                                           DO UPDATE SET 
                                             name = excluded.name,
                                             department = excluded.department,
                                             directorytype = excluded.directorytype;                 
-                                        ", _connection);
-
+                                        ", _connection))
                     using (var reader = new System.IO.StreamReader(csvFilePath, System.Text.Encoding.UTF8))
                     {
                         // The first line is treated as a header and skipped. An empty file reads
@@ -692,13 +691,13 @@ namespace TaldeLia
                     int isAnswer = (lAns > 0) ? 1 : 0; // If answered → isAnswer=1 else 0
 
 
-                    // The duration is measured from answer to now and formatted with hours modulo
-                    // 24. For example, 3725 seconds gives "01:02:05", while 90000 seconds gives
-                    // "01:00:00".
+                    // The duration is measured from answer to now and formatted with whole hours.
+                    // For example, 3725 seconds gives "01:02:05", and 90000 seconds gives
+                    // "25:00:00".
                     if (isAnswer == 1 && lEnd - lAns >= 0)
                     {
                         TimeSpan ts = TimeSpan.FromSeconds(lEnd - lAns);
-                        duration = string.Format("{0:D2}:{1:D2}:{2:D2}", ts.Hours, ts.Minutes, ts.Seconds);
+                        duration = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
                     }
 
                     // The history is capped at maxRow rows per user. When the count reaches it,
@@ -719,7 +718,7 @@ namespace TaldeLia
                         }
                     }
 
-                    using (var cmd = new SQLiteCommand("INSERT INTO Cdr (RemotePartyName, RemotePartyNumber,CallID,AnswerStamp,CallStamp,EndStamp,CallDirection,LoginUser,isAnswer,duration) VALUES (@rpid, @rpidname,@callid,@ansstamp,@callstamp,@endstamp,@calldirection,@directoryuser,@isanswer,@duration)", _connection))
+                    using (var cmd = new SQLiteCommand("INSERT INTO Cdr (RemotePartyName, RemotePartyNumber,CallID,AnswerStamp,CallStamp,EndStamp,CallDirection,LoginUser,isAnswer,duration) VALUES (@rpidname, @rpid,@callid,@ansstamp,@callstamp,@endstamp,@calldirection,@directoryuser,@isanswer,@duration)", _connection))
                     {
                         cmd.Parameters.AddWithValue("@rpidname", rpidname);
                         cmd.Parameters.AddWithValue("@rpid", rpidnumber);

@@ -59,7 +59,7 @@ namespace TaldeLia
             btnLogin.Enabled = false;
             try
             {
-                string url = $"http://{ConfigureProperties.domain}/services/api/v2/user/login";
+                string url = $"{WebApi.scheme}://{ConfigureProperties.domain}/services/api/v2/user/login";
                 string body = JsonConvert.SerializeObject(new { username = userName, password = password });
                 LoginApiResponseModel result;
                 using (HttpClient client = new HttpClient())

@@ -35,7 +35,7 @@ namespace TaldeLia
                     // The log folder must be set before log4net reads its config, because the
                     // config refers to the LOGDIR property.
                     InitLoggingPath();
-                    XmlConfigurator.Configure(new FileInfo("taldelia-logs.config"));
+                    XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "taldelia-logs.config")));
                     log.Info("Starting application currentDirectory:" + AppDomain.CurrentDomain.BaseDirectory);
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);

@@ -203,11 +203,14 @@ namespace TaldeLia
                     log.Info($"Onbased isManualDialPressed:{DashBoard.isManualDialPressed} / isBreakPausePressed:{DashBoard.isBreakPausePressed} on role Agent:{Login.loginUserRole} onIncomingCall decline cureent calls");
                     CallOpParam prm1 = null;
                     // This Call object only exists to send the decline, and the method returns
-                    // before anything else is set up.
+                    // before anything else is set up; it and its parameters are disposed as in the
+                    // busy paths.
                     Call call = new Call(this, prm.callId);
                     prm1 = new CallOpParam();
                     prm1.statusCode = pjsip_status_code.PJSIP_SC_DECLINE;
                     call.hangup(prm1);
+                    prm1.Dispose();
+                    call.Dispose();
                     return;
                 }
                 if (Login.loginUserRole == "ROLE_OCADMIN")

@@ -63,6 +63,11 @@ namespace TaldeLia
                 {
                     log.Error(string.Format("Error in Removebuddyex Error:{0}", e));
                 }
+                finally
+                {
+                    // Still set when the unsubscribe threw: the buddy is released all the same.
+                    removeBuddy?.Dispose();
+                }
             }
         }
 

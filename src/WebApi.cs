@@ -21,8 +21,11 @@ namespace TaldeLia
     public class WebApi
     {
         private readonly static ILog log = LogManager.GetLogger(typeof(WebApi));
-        static string apiUrl =$"http://{ConfigureProperties.domain}/services/api/v2/agentStatus/create";
-        static string refreshTokenUrl = $"http://{ConfigureProperties.domain}/services/api/v2/user/refreshToken";
+        // The back end is asked over https when the ssl setting is on, as the portal is, so the
+        // password and the tokens are not sent in clear text.
+        internal static string scheme => ConfigureProperties.ssl == "on" ? "https" : "http";
+        static string apiUrl =$"{scheme}://{ConfigureProperties.domain}/services/api/v2/agentStatus/create";
+        static string refreshTokenUrl = $"{scheme}://{ConfigureProperties.domain}/services/api/v2/user/refreshToken";
 
         public string statusValue = "";
         public string _lastStatusValue = "";
@@ -146,7 +149,7 @@ namespace TaldeLia
         public void addQueue(string DataToReceive)
         {
            
-            strUrl = $"http://{ConfigureProperties.domain}/services/api/v2/operatorTiers/add";
+            strUrl = $"{scheme}://{ConfigureProperties.domain}/services/api/v2/operatorTiers/add";
             Task.Run(() => SendQueueApiRequest(strUrl, DataToReceive));
             log.Info("addQueue data=" + DataToReceive);
         }
@@ -158,9 +161,9 @@ namespace TaldeLia
             {
                 var apiCalls = new List<(string Url, string Type)>
             {
-                ("http://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/ibe", "ibe"),
-                ("http://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/cpp", "cpp"),
-                ("http://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/rcpf", "rcpf")
+                (scheme + "://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/ibe", "ibe"),
+                (scheme + "://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/cpp", "cpp"),
+                (scheme + "://" + ConfigureProperties.domain + "/services/api/v2/extensions/listExtensionType/rcpf", "rcpf")
             };
 
                 Task.Run(async () =>
@@ -205,6 +208,7 @@ namespace TaldeLia
                 {
                     //token -- to generate new token throught referesh token
                     log.Info("Unauthorized: Attempting to refresh the token (sendapiRequest) for url:"+strUrl);
+                    response.Close();
                     string newToken = await GetNewTokenUsingRefreshToken();
                     if (!string.IsNullOrEmpty(newToken))
                     {
@@ -212,11 +216,17 @@ namespace TaldeLia
                         response = await SendRequest(strUrl, Login.token, dataToReceive);
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
+                            if (dataToReceive.Contains("ibe") || dataToReceive.Contains("cpp") || dataToReceive.Contains("rcpf"))
+                            {
+                                await ProcessApiResponseForIntrupt(response, dataToReceive);
+                                return;
+                            }
                           await  ProcessApiResponse(response);
                             return;
                         }
                         else
                         {
+                            response.Close();
                             log.Error("API request failed after refreshing token.(sendapiRequest)");
                             return;
                         }
@@ -249,6 +259,7 @@ namespace TaldeLia
                 {
                     //token -- to generate new token throught referesh token
                     log.Info($"Unauthorized: Attempting to refresh the token (sendapiRequest)...api:{apiUrl}");
+                    response.Close();
                     string newToken = await GetNewTokenUsingRefreshToken();
                     if (!string.IsNullOrEmpty(newToken))
                     {
@@ -262,6 +273,7 @@ namespace TaldeLia
                         }
                         else
                         {
+                            response.Close();
                             log.Error("API request failed after refreshing token.(sendapiRequest)");
                             return;
                         }
@@ -290,6 +302,7 @@ namespace TaldeLia
                 }
                 else
                 {
+                    response.Close();
                     log.Error($"Unexpected HTTP Status (sendapiRequest): {response.StatusCode}");
                 }
             }
@@ -367,7 +380,7 @@ namespace TaldeLia
 
                 if (status == "UNAUTHORIZED")
                 {
-                    Login.token = await GetNewTokenUsingRefreshToken();
+                    Login.token = await GetNewTokenUsingRefreshToken() ?? Login.token;
 
                     isRequestRunning = false;
                     return;
@@ -405,7 +418,7 @@ namespace TaldeLia
                             new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Login.token);
 
                 HttpResponseMessage response =
-                    await client.PostAsync($"http://{uri}/services/api/v2/agent/{agentName}", null);
+                    await client.PostAsync($"{scheme}://{uri}/services/api/v2/agent/{agentName}", null);
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -494,11 +507,11 @@ namespace TaldeLia
             HttpWebResponse response = null;
             if (string.Equals(apiType, "queuelist"))
             {
-                strUrl = $"http://{uri}/services/api/v2/operatorTiers/listAll";
+                strUrl = $"{scheme}://{uri}/services/api/v2/operatorTiers/listAll";
             }
             else
             {
-                strUrl = $"http://{uri}/services/api/v2/userStatusMaster/listAll";
+                strUrl = $"{scheme}://{uri}/services/api/v2/userStatusMaster/listAll";
             }
 
              response = SendRequest(strUrl, Login.token);
@@ -510,6 +523,7 @@ namespace TaldeLia
             else if (response != null && response.StatusCode == HttpStatusCode.Unauthorized)
             {
                log.Info("On SendCustomApiRequest Unauthorized: Attempting to refresh the token...Api:"+strUrl);
+               response.Close();
                string refreshResult= await GetNewTokenUsingRefreshToken();
                 if (!string.IsNullOrEmpty(refreshResult))
                 {
@@ -520,6 +534,7 @@ namespace TaldeLia
                     }
                     else
                     {
+                        response?.Close();
                         log.Error("Failed after token refresh.");
                     }
                 }
@@ -530,6 +545,7 @@ namespace TaldeLia
             }
             else
             {
+                response?.Close();
                 log.Error($"Unexpected HTTP Status: {response?.StatusCode}");
             }
         }
@@ -611,7 +627,7 @@ namespace TaldeLia
                             if (obj.AV_list != null && obj.AV_list.Count > 0)
                             {
                                 var sortedList = obj.AV_list
-                                    .Where(x => !string.IsNullOrWhiteSpace(x.rank))
+                                    .Where(x => int.TryParse(x.rank?.Trim(), out _))
                                     .OrderByDescending(x => Convert.ToInt32(x.rank.Trim()))
                                     .ToList();
 
@@ -720,7 +736,7 @@ namespace TaldeLia
 
             try
             {
-                string strUrl = $"http://{uri}/services/api/v2/tiers/getCount";
+                string strUrl = $"{scheme}://{uri}/services/api/v2/tiers/getCount";
 
                 using (var response = await Task.Run(() => SendRequest(strUrl, Login.token), token))
                 {
@@ -821,6 +837,7 @@ namespace TaldeLia
             }
           
             apicalling = true;
+            _apiCts?.Cancel();
             _apiCts = new CancellationTokenSource();
             // new long polling backoff
             RunApiPollingWithBackoffAsync(ConfigureProperties.domain, _apiCts.Token);
@@ -842,7 +859,7 @@ namespace TaldeLia
         private static async Task RunApiPollingWithBackoffAsync(string uri, CancellationToken token)
         {
             TimeSpan delay = BaseDelay;
-            var url = $"http://{uri}/services/api/v2/tiers/getCount";
+            var url = $"{scheme}://{uri}/services/api/v2/tiers/getCount";
 
             try
             {

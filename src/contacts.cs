@@ -66,7 +66,7 @@ namespace TaldeLia
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Login.token);
 
                 HttpResponseMessage response =
-                    await client.PostAsync($"http://{ConfigureProperties.domain}/services/api/v2/directory/listAll", null);
+                    await client.PostAsync($"{WebApi.scheme}://{ConfigureProperties.domain}/services/api/v2/directory/listAll", null);
                 string body = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                 {

@@ -84,10 +84,10 @@ namespace TaldeLia.ThreadSafe
 				try
 				{
 					long currentEpochSeconds = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-					// Only Hours, Minutes and Seconds are shown, so days drop out: 90061 seconds
-					// shows as 01:01:01. A start time in the future gives negative parts.
+					// Whole hours are shown, days included: 90061 seconds shows as 25:01:01. A start
+					// time in the future gives negative parts.
 					TimeSpan duration = TimeSpan.FromSeconds(currentEpochSeconds - epochSeconds);
-					timeDisplay = string.Format("{0:D2}:{1:D2}:{2:D2}", duration.Hours, duration.Minutes, duration.Seconds);
+					timeDisplay = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)duration.TotalHours, duration.Minutes, duration.Seconds);
 				}
 				finally
 				{

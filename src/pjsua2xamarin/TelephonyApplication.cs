@@ -143,7 +143,8 @@ namespace pjsua2xamarin
                 if (ConfigureProperties.echoCancel != "" && (string.Equals(ConfigureProperties.echoCancel, "true") || string.Equals(ConfigureProperties.echoCancel, "false")))
                 {
                     c.medConfig.ecOptions =  (uint)pjmedia_echo_flag.PJMEDIA_ECHO_WEBRTC;
-                    c.medConfig.ecTailLen = 20;
+                    // A tail length of 0 turns echo cancellation off.
+                    c.medConfig.ecTailLen = string.Equals(ConfigureProperties.echoCancel, "true") ? 20u : 0u;
                 }
                 else
                 {
@@ -1011,7 +1012,7 @@ namespace pjsua2xamarin
                     }
                     // Removing the number lets the same number be dialed again; MakeCall refuses
                     // numbers that are still in this list.
-                    currentDialedNumbers.Remove(call.Number);
+                    lock (currentDialedNumbers) currentDialedNumbers.Remove(call.Number);
                     channelInfo[channelIndex].disconnect();
                     log.Info(string.Format("Execution Completed executeCalltermination for channel:{0}-{1}-{2}", call.Number, channelIndex,callid));
                     updateCallSummary();
@@ -1025,7 +1026,7 @@ namespace pjsua2xamarin
                     {
                         currentActiveCall = null;
                     }
-                    currentDialedNumbers.Remove(call.Number);
+                    lock (currentDialedNumbers) currentDialedNumbers.Remove(call.Number);
                     channelInfo[channelIndex].disconnect();
                     log.Info(string.Format("Execution Completed executeCalltermination for sipCallid:{0}-{1}-{2}", call.Number, channelIndex, sipCallid));
                     updateCallSummary();
@@ -1195,6 +1196,8 @@ namespace pjsua2xamarin
                     }
                 }
 
+                // The list is also changed on the SIP thread when a call ends.
+                lock (currentDialedNumbers)
                 if (!currentDialedNumbers.Contains(number) && !DashBoard.isBreakPausePressed)
                 {
                     currentDialedNumbers.Add(number);
@@ -1531,10 +1534,11 @@ namespace pjsua2xamarin
                         // Tx level 0 silences what this port sends. UnHold sets it back to 1.
                         oldHoldCall.audioMedia.adjustTxLevel(0);                       
 
-                        // Any previous player is dropped and a new one is made, so each hold plays
+                        // Any previous player is disposed and a new one is made, so each hold plays
                         // the music from the start.
                         if (oldHoldCall.audiomediaplayer != null)
                         {
+                            oldHoldCall.audiomediaplayer.Dispose();
                             oldHoldCall.audiomediaplayer = null;
                         }
 
@@ -1814,9 +1818,7 @@ namespace pjsua2xamarin
                                     string activeCallid1 = callData1[0]["CallID"].ToString();
                                     ActiveCall activeCall1 = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallid1);
 
-                                    // activeCall1.Number is read before the null check below, so a
-                                    // missing call throws here and ends in the outer catch.
-                                    log.Info("Case2 when fetching talking call status:" + activeCall1.Number);
+                                    log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
                                     if (activeCall1 != null) {
                                         lastHoldCall.xferReplaces(activeCall1, prm);
                                     }
@@ -1844,7 +1846,7 @@ namespace pjsua2xamarin
                                     string activeCallid1 = callData1[0]["CallID"].ToString();
                                     ActiveCall activeCall1 = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallid1);
 
-                                    log.Info("Case2 when fetching talking call status:" + activeCall1.Number);
+                                    log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
                                     if (activeCall1 != null)
                                     {
                                         lastHoldCall.xferReplaces(activeCall1, prm);
@@ -2551,9 +2553,8 @@ namespace pjsua2xamarin
 
         /// <summary>
         /// Refreshes the devices and keeps the current ones if both media ports can be read.
-        /// Otherwise it picks devices by name, with any device that has inputs or outputs as a
-        /// fallback in the same pass, so the first suitable device wins unless a name match comes
-        /// before it.
+        /// Otherwise it picks devices by name, with the first device that has inputs or outputs as
+        /// a fallback when no name matches.
         /// </summary>
         public static bool ReinitializeAudio()
         {
@@ -2576,7 +2577,7 @@ namespace pjsua2xamarin
                     log.Warn("[ReinitializeAudio] Default device not available, trying manual selection...");
                 }
 
-                int capId = -1, playbackId = -1;
+                int capId = -1, playbackId = -1, capFallback = -1, playbackFallback = -1;
                 var devices = audMgr.enumDev2();
                 for (int i = 0; i < devices.Count; i++)
                 {
@@ -2604,9 +2605,11 @@ namespace pjsua2xamarin
                     }
 
                     // fallback - pick any working device
-                    if (capId == -1 && device.inputCount > 0) capId = i;
-                    if (playbackId == -1 && device.outputCount > 0) playbackId = i;
+                    if (capFallback == -1 && device.inputCount > 0) capFallback = i;
+                    if (playbackFallback == -1 && device.outputCount > 0) playbackFallback = i;
                 }
+                if (capId == -1) capId = capFallback;
+                if (playbackId == -1) playbackId = playbackFallback;
 
                 if (capId >= 0 && playbackId >= 0)
                 {

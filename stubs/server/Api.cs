@@ -90,15 +90,15 @@ namespace StandInServer
                 string call = path.Substring(ServicesPrefix.Length).TrimEnd('/');
                 if (call == "user/login") return Login(body, ref user);
                 if (call == "user/refreshToken") return Refresh(req.Header("Authorization"), ref user);
+
+                var u = Authorize(req.Header("Authorization"));
+                user = u.Username;
                 if (call.StartsWith("extensions/listExtensionType/"))
                 {
                     string type = call.Substring("extensions/listExtensionType/".Length);
                     return Ok("Extensions", data.FeatureCodes.Where(f => f.ExtensionType == type)
                         .Select(f => new { id = f.Id, extension = f.Extension, name = f.Name, extensionType = f.ExtensionType }).ToList());
                 }
-
-                var u = Authorize(req.Header("Authorization"));
-                user = u.Username;
                 if (call == "agentStatus/create")
                 {
                     string status = (string)ParseObject(body)?["status"];

@@ -35,12 +35,13 @@ namespace TaldeLia.Tests
 
 
         // Job 18: with one call held and one answered, the conference button takes the held call back and bridges
-        // the two calls' audio both ways; both rows show Conference.
+        // the two calls' audio both ways; both rows show Conference. The conference transfer then reports that it
+        // runs, and hands the two far parties to each other.
         [Fact]
         public void ConferenceBridgesTheHeldAndTheTalkingCall()
         {
             App.HangupAll();
-            var a = Answered("5550181", "Ann").call;
+            var (a, ann) = Answered("5550181", "Ann");
             var b = Answered("5550182", "Ben").call;
             Assert.True(App.Wait(() => (string)Row(a)["CallStatus"] == "Hold"));
 
@@ -50,6 +51,10 @@ namespace TaldeLia.Tests
             Assert.Equal("talking", (string)OwnLeg("5550181")["state"]);
             Assert.Contains(b.audioMedia, a.audioMedia.Sinks);
             Assert.Contains(a.audioMedia, b.audioMedia.Sinks);
+
+            Assert.True((bool)App.Call(App.Dash, "transferConferenceCall"));
+            Assert.True(App.Wait(() => (string)Leg(ann)["peerNumber"] == "5550182", 8000));
+            App.PbxHangup(ann);
             App.HangupAll();
         }
 

@@ -70,7 +70,8 @@ namespace TaldeLia.Tests
             Idle();
         }
 
-        // Job 9: R redials the last number; the drop-down lists it, and picking it puts it in the dial box.
+        // Job 9: R redials the last number; the drop-down lists it, and picking it puts it in the dial box. An agent
+        // outside Manual Dial gets no redial, and keeps the Call button.
         [Fact]
         public void RedialAndLastDialledMenu()
         {
@@ -80,6 +81,16 @@ namespace TaldeLia.Tests
             Click("btndailR_Click");
             Assert.NotEqual(first, CallWith("5550901"));   // a new call to the same number
             Idle();
+
+            Login.loginUserRole = "ROLE_AGENT";
+            try
+            {
+                App.Ui(() => App.Dash.btnCall.Show());
+                Click("btndailR_Click");
+                Assert.True(App.Ui(() => App.Dash.btnCall.Visible));
+                Assert.Equal(0, Data.GetCallCount());
+            }
+            finally { Login.loginUserRole = "ROLE_OCADMIN"; }
 
             Click("dropDownbtn_Click");
             App.Ui(() => App.Dash.contextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "5550901").PerformClick());

@@ -235,7 +235,8 @@ namespace TaldeLia.Tests
             finally { RemoveRows("5556001"); }
         }
 
-        // Job 28: Update Contact on a PDC row stores the new name and department.
+        // Job 28: Update Contact on a PDC row stores the new name and department; with the name left empty it is
+        // refused and the stored name stays.
         [Fact]
         public void UpdatePanelChangesAPdcContact()
         {
@@ -253,6 +254,17 @@ namespace TaldeLia.Tests
                 Assert.True(App.SawBox("updated successfully"));
                 Assert.True(App.Wait(() => Stored("5556002")?.Name == "New Name"), "not updated");
                 Assert.Equal("New Dept", Stored("5556002").Department);
+
+                SelectContact("5556002");
+                App.Call(App.Dash, "option4ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
+                App.Ui(() =>
+                {
+                    App.Field<TextBox>(App.Dash, "UpdatecontactName").Text = "";
+                    App.Field<TextBox>(App.Dash, "UpdatecontactDepartment").Text = "Only Dept";
+                    App.Field<Button>(App.Dash, "btnupdateContactSubmit").PerformClick();
+                });
+                Assert.True(App.SawBox("Please enter Name/Contact"));
+                Assert.Equal("New Name", Stored("5556002").Name);
             }
             finally { RemoveRows("5556002"); }
         }
@@ -384,6 +396,7 @@ namespace TaldeLia.Tests
                 }), "no CDR row");
                 var row = Row("dataGridViewCdrs", "Number", "5551777");
                 Assert.Equal("Carl Cdr", App.Ui(() => row.Cells["Name"].Value));
+                Assert.Contains(Cdrs(Login.loginUserName), c => c.remotePartyName == "Carl Cdr" && c.remotePartyNumber == "5551777");
                 Assert.NotNull(App.Ui(() => row.Cells["In/Out"].Value));
 
                 App.Call(App.Dash, "dataGridViewCdrs_CellDoubleClick", Grid("dataGridViewCdrs"), new DataGridViewCellEventArgs(0, row.Index));

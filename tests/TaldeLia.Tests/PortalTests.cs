@@ -116,6 +116,27 @@ namespace TaldeLia.Tests
             }
         }
 
+        // Job 40 rule: with the ssl setting on, the operator's conference calendar is asked for over https too. The
+        // second operator dashboard is only hidden afterwards, as its threads serve the shared update queues.
+        [Fact]
+        public void WithSslTheOperatorsCalendarIsAskedForOverHttps()
+        {
+            string ssl = ConfigureProperties.ssl;
+            DashBoard d = null;
+            try
+            {
+                ConfigureProperties.ssl = "on";
+                d = Ui(() => new DashBoard());
+                App.Call(d, "webView21_webview");
+                Assert.True(App.Wait(() => Browser(d, "address") == $"https://{ConfigureProperties.domain}/loginwithkey/uc.conference.calendar"));
+            }
+            finally
+            {
+                ConfigureProperties.ssl = ssl;
+                if (d != null) Ui(d.Hide);
+            }
+        }
+
         // Job 41: each portal message becomes a call whose INVITE carries the SIP headers getPRM adds for its kind.
         [Theory]
         [InlineData("{'EventType':'DSS Call','Data':'5550142'}", "5550142")]

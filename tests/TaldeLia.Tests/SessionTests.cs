@@ -175,10 +175,12 @@ namespace TaldeLia.Tests
         }
 
         // WebApi's 401 path: with a token the server refuses, a mode change still reaches the server, through the
-        // refresh token and a new token pair.
+        // refresh token and a new token pair; an EI code asked for with a refused token is stored from the retried
+        // reply.
         [Fact]
         public void RefusedTokenIsRefreshedAndTheRequestRetried()
         {
+            Assert.True(App.Wait(() => ServerStatus() == "Auto Dial"));   // the login's own status chain is done
             string token = Login.token, refresh = Login.refreshToken;
             try
             {
@@ -187,6 +189,11 @@ namespace TaldeLia.Tests
                 Assert.True(App.Wait(() => ServerStatus() == "Manual Dial"));
                 Assert.NotEqual(token, Login.token);
                 Assert.NotEqual(refresh, Login.refreshToken);
+
+                WebApi.ibe = "";
+                Login.token = "expired";
+                TelephonyApplication.webApi.loadActionableCode();
+                Assert.True(App.Wait(() => WebApi.ibe == "*44"));
             }
             finally
             {
