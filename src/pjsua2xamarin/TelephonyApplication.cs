@@ -1063,7 +1063,7 @@ namespace pjsua2xamarin
                             string callid1 = rows["CallID"].ToString();
                             // GetCall may return null, and TerminateCall then does nothing, so the
                             // row for that call stays.
-                            ActiveCall ac1 = (ActiveCall)ActiveCallManager.Instance.GetCall(rows["CallID"].ToString());
+                            ActiveCall ac1 = ActiveCallManager.Instance.GetCall(rows["CallID"].ToString());
                             log.Info("Executing Terminatecall on dropFailoverCalls callid:" + callid1);
                             TerminateCall(ac1, callid1);
                         }
@@ -1284,10 +1284,9 @@ namespace pjsua2xamarin
             foreach (ToolStripMenuItem item in dashBoard.contextMenuStrip.Items)
             {
                 item.Font = new Font(item.Font.FontFamily, 14, FontStyle.Bold);
-                var left = 190;
                 // The left padding is 190 and the right padding is the menu width minus 100. A
                 // menu narrower than 100 gives a negative padding.
-                item.Padding = new Padding(left, 0, dashBoard.contextMenuStrip.Width - 100, 0);
+                item.Padding = new Padding(190, 0, dashBoard.contextMenuStrip.Width - 100, 0);
                 dashBoard.contextMenuStrip.PerformLayout();
                 item.Click += new EventHandler(dashBoard.ContextMenuItem_Click);
             }
@@ -1803,7 +1802,7 @@ namespace pjsua2xamarin
 
                         if (!string.IsNullOrEmpty(lastHoldCallid))
                         {
-                            ActiveCall lastHoldCall = (ActiveCall)ActiveCallManager.Instance.GetCall(lastHoldCallid);
+                            ActiveCall lastHoldCall = ActiveCallManager.Instance.GetCall(lastHoldCallid);
 
                             log.Info("on AttendentTransferBtn execution get lastHoldParty:" + lastHoldCallid + " holdparty:" + (lastHoldCall != null ? lastHoldCall.Number : "") + " vs Activecall:" + (activeCall != null ? activeCall.Number : "") + " currentCall:" + (currentCall != null ? currentCall.Number : ""));
 
@@ -1816,7 +1815,7 @@ namespace pjsua2xamarin
                                 if (callData1 != null && callData1.Length > 0)
                                 {
                                     string activeCallid1 = callData1[0]["CallID"].ToString();
-                                    ActiveCall activeCall1 = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallid1);
+                                    ActiveCall activeCall1 = ActiveCallManager.Instance.GetCall(activeCallid1);
 
                                     log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
                                     if (activeCall1 != null) {
@@ -1844,7 +1843,7 @@ namespace pjsua2xamarin
                                 if (callData1 != null && callData1.Length > 0)
                                 {
                                     string activeCallid1 = callData1[0]["CallID"].ToString();
-                                    ActiveCall activeCall1 = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallid1);
+                                    ActiveCall activeCall1 = ActiveCallManager.Instance.GetCall(activeCallid1);
 
                                     log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
                                     if (activeCall1 != null)
@@ -1911,13 +1910,13 @@ namespace pjsua2xamarin
 
                      // Priority 0 disables a codec, so only codecs named in the list can be
                      // negotiated.
-                     ep.codecSetPriority(ci.codecId, (byte)(0));
+                     ep.codecSetPriority(ci.codecId, 0);
                 }
                 foreach (CodecInfo ci in videoCodecVec)
                 {
                     log.Info("Available Video Codec In Media Library: " + ci.codecId);
 
-                    ep.videoCodecSetPriority(ci.codecId, (byte)(0));
+                    ep.videoCodecSetPriority(ci.codecId, 0);
                 }
 
                 for (int i = 0; i < size; i++) 
@@ -1928,7 +1927,7 @@ namespace pjsua2xamarin
                         {
                             log.Info("Enabled Audio with Priority  " + codecs[i] + " and Priority:" + priority++);
 
-                            ep.codecSetPriority(codecVec[j].codecId, (byte)(prio));
+                            ep.codecSetPriority(codecVec[j].codecId, prio);
                             prio--;
                            break;
                         }
@@ -1948,7 +1947,7 @@ namespace pjsua2xamarin
                         if (videoCodecVec[j].codecId.Contains(codecs[i]) && videoCodecVec[j].codecId.Contains("H264"))
                         {
                             log.Info("Enabled Video with Priority  " + codecs[i]+" and Priority:"+priority++);
-                            ep.videoCodecSetPriority(videoCodecVec[j].codecId, (byte)(prio));
+                            ep.videoCodecSetPriority(videoCodecVec[j].codecId, prio);
                             prio--;
                             VidCodecParam param = ep.getVideoCodecParam(videoCodecVec[j].codecId);
                             param.encFmt.width = 240;
@@ -1959,7 +1958,7 @@ namespace pjsua2xamarin
                         }
                         else {
                             log.Info("Enabled Video with Priority  " + codecs[i] + " and Priority:" + priority++);
-                            ep.videoCodecSetPriority(videoCodecVec[j].codecId, (byte)(prio));
+                            ep.videoCodecSetPriority(videoCodecVec[j].codecId, prio);
                             prio--;
                             break;
                         }
