@@ -60,7 +60,7 @@ namespace pjsua2xamarin
         public static AudDevManager audMgr;
         private static VideoPreview vp = new VideoPreview(0);
         public static bool isvideoCallPressed = false;
-        private static VideoPreviewOpParam param = new VideoPreviewOpParam();
+        private static VideoPreviewOpParam previewParam = new VideoPreviewOpParam();
 
         private static bool isMuteOn = false;
         public static CallSummary callSummary = new CallSummary();
@@ -1055,17 +1055,17 @@ namespace pjsua2xamarin
                 try
                 {
                     log.Info("=====================================================  OnRecovery EXECUTE START ==========================================================");
-                    DataRow[] gethostNameCalls = activeCallData.gethostNameCalls(hostname);
-                    if (gethostNameCalls != null && gethostNameCalls.Length > 0)
+                    DataRow[] hostnameCalls = activeCallData.gethostNameCalls(hostname);
+                    if (hostnameCalls != null && hostnameCalls.Length > 0)
                     {
-                        foreach (DataRow rows in gethostNameCalls)
+                        foreach (DataRow row in hostnameCalls)
                         {
-                            string callid1 = rows["CallID"].ToString();
+                            string callid = row["CallID"].ToString();
                             // GetCall may return null, and TerminateCall then does nothing, so the
                             // row for that call stays.
-                            ActiveCall ac1 = ActiveCallManager.Instance.GetCall(rows["CallID"].ToString());
-                            log.Info("Executing Terminatecall on dropFailoverCalls callid:" + callid1);
-                            TerminateCall(ac1, callid1);
+                            ActiveCall call = ActiveCallManager.Instance.GetCall(row["CallID"].ToString());
+                            log.Info("Executing Terminatecall on dropFailoverCalls callid:" + callid);
+                            TerminateCall(call, callid);
                         }
 
                     }
@@ -1811,15 +1811,15 @@ namespace pjsua2xamarin
                             {
                                 log.Info("Case2 When active call and holdcall are same and not current call is present then find last talking call");
 
-                                DataRow[] callData1 = activeCallData.getAttendantTransferCall();
-                                if (callData1 != null && callData1.Length > 0)
+                                DataRow[] talkingCallData = activeCallData.getAttendantTransferCall();
+                                if (talkingCallData != null && talkingCallData.Length > 0)
                                 {
-                                    string activeCallid1 = callData1[0]["CallID"].ToString();
-                                    ActiveCall activeCall1 = ActiveCallManager.Instance.GetCall(activeCallid1);
+                                    string talkingCallid = talkingCallData[0]["CallID"].ToString();
+                                    ActiveCall talkingCall = ActiveCallManager.Instance.GetCall(talkingCallid);
 
-                                    log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
-                                    if (activeCall1 != null) {
-                                        lastHoldCall.xferReplaces(activeCall1, prm);
+                                    log.Info("Case2 when fetching talking call status:" + talkingCall?.Number);
+                                    if (talkingCall != null) {
+                                        lastHoldCall.xferReplaces(talkingCall, prm);
                                     }
                                     else {
                                         log.Info("Case2 execution of not find last talking call");
@@ -1839,16 +1839,16 @@ namespace pjsua2xamarin
                             {
                                 log.Info("Case4 When active call is null holdcall not null");
 
-                                DataRow[] callData1 = activeCallData.getAttendantTransferCall();
-                                if (callData1 != null && callData1.Length > 0)
+                                DataRow[] talkingCallData = activeCallData.getAttendantTransferCall();
+                                if (talkingCallData != null && talkingCallData.Length > 0)
                                 {
-                                    string activeCallid1 = callData1[0]["CallID"].ToString();
-                                    ActiveCall activeCall1 = ActiveCallManager.Instance.GetCall(activeCallid1);
+                                    string talkingCallid = talkingCallData[0]["CallID"].ToString();
+                                    ActiveCall talkingCall = ActiveCallManager.Instance.GetCall(talkingCallid);
 
-                                    log.Info("Case2 when fetching talking call status:" + activeCall1?.Number);
-                                    if (activeCall1 != null)
+                                    log.Info("Case2 when fetching talking call status:" + talkingCall?.Number);
+                                    if (talkingCall != null)
                                     {
-                                        lastHoldCall.xferReplaces(activeCall1, prm);
+                                        lastHoldCall.xferReplaces(talkingCall, prm);
                                     }
                                     else
                                     {
@@ -1973,11 +1973,11 @@ namespace pjsua2xamarin
 
         /// <summary>
         /// Builds the shared prm for a new call: audio only, or one video stream, depending on
-        /// showVideoCall and value. It then adds custom SIP headers chosen by tag2 with tag1 as the
+        /// showVideoCall and isVideo. It then adds custom SIP headers chosen by tag2 with tag1 as the
         /// value. When either tag is empty, or tag2 is unknown, a fresh empty SipTxOption replaces
         /// any headers left from earlier.
         /// </summary>
-        public static CallOpParam getPRM(bool value, string tag1, string tag2)
+        public static CallOpParam getPRM(bool isVideo, string tag1, string tag2)
         {
             if (string.Equals(ConfigureProperties.showVideoCall, "true"))
             {
@@ -1991,7 +1991,7 @@ namespace pjsua2xamarin
             }
             else
             {
-                if (value)
+                if (isVideo)
                 {
                     opt.videoCount = 1;
                     opt.audioCount = 1;
@@ -2152,19 +2152,19 @@ namespace pjsua2xamarin
 
         /// <summary>
         /// The preview is started on a new registered thread so the caller does not wait. The
-        /// window handle is stored in the shared param before that thread reads it.
+        /// window handle is stored in the shared previewParam before that thread reads it.
         /// </summary>
         public static void startPreview(IntPtr hwnd)
         {
             try
             {
-                param.window.handle.setWindow(hwnd.ToInt64());
+                previewParam.window.handle.setWindow(hwnd.ToInt64());
                 new Thread(() =>
                 {
                     try {
                         checkThread("pjsua2.startPreview");
 
-                        vp.start(param);
+                        vp.start(previewParam);
                         log.Info("Preview started");
                     }
                     catch (Exception e)
@@ -2262,7 +2262,7 @@ namespace pjsua2xamarin
                                     {
                                         log.Info("Preview starting Thread");
                                         checkThread("pjsua2.startPreview");
-                                        vp.start(param);
+                                        vp.start(previewParam);
                                         log.Info("Preview started Thread");
                                     }
                                     catch (Exception e)
@@ -2376,13 +2376,13 @@ namespace pjsua2xamarin
                 log.Info("Called ResetAudioDevices..");
                 // ep is read into a local once, because stop() sets the field to null from another
                 // thread.
-                var ep1 = ep;
-                if (ep1 == null)
+                var endpoint = ep;
+                if (endpoint == null)
                 {
                     log.Error("[ResetAudioDevices] No EndPoint detected.");
                     return false;
                 }
-                AudDevManager adm = ep1.audDevManager();
+                AudDevManager adm = endpoint.audDevManager();
                 if (adm == null)
                 {
                     log.Error("[ResetAudioDevices] No audio device manager.");
