@@ -134,22 +134,22 @@ namespace TaldeLia
                 }
 
                 pjsip_inv_state state = ci.state;
-                string unique = ci.callIdString;
+                string sipCallId = ci.callIdString;
                 string sipAddress = "";
                 hasVideo = (ci.remVideoCount != 0);
 
-                string localNumber = getNumber(ci.remoteUri);
-                string localName = getDisplayName(ci.remoteUri);
+                string remoteNumber = getNumber(ci.remoteUri);
+                string remoteName = getDisplayName(ci.remoteUri);
 
                 log.Info(string.Format("CallState of {0} : {1}: {2} : {3}: is : {4} => {5} statuscode:{6}", uuid, ci.id, ci.callIdString, getNumber(ci.remoteUri), ci.state, ci.stateText, ci.lastStatusCode));
 
                 if (state == pjsip_inv_state.PJSIP_INV_STATE_CALLING)
                 {
-                    TelephonyApplication.startCall(this, callId, unique, sipAddress, "OUT", localNumber, localName, hasVideo, pjsip_inv_state.PJSIP_INV_STATE_CALLING);
+                    TelephonyApplication.startCall(this, callId, sipCallId, sipAddress, "OUT", remoteNumber, remoteName, hasVideo, pjsip_inv_state.PJSIP_INV_STATE_CALLING);
                 }
                 else if (state == pjsip_inv_state.PJSIP_INV_STATE_INCOMING)
                 {
-                    TelephonyApplication.startCall(this, callId, unique, sipAddress, "IN", localNumber, localName, hasVideo, pjsip_inv_state.PJSIP_INV_STATE_INCOMING);
+                    TelephonyApplication.startCall(this, callId, sipCallId, sipAddress, "IN", remoteNumber, remoteName, hasVideo, pjsip_inv_state.PJSIP_INV_STATE_INCOMING);
                 }
                 else if (state == pjsip_inv_state.PJSIP_INV_STATE_EARLY)
                 {
@@ -165,14 +165,14 @@ namespace TaldeLia
                 }
                 else if (state == pjsip_inv_state.PJSIP_INV_STATE_DISCONNECTED)
                 {
-                    TelephonyApplication.disconnectChannel(this, unique, callId, localNumber);
+                    TelephonyApplication.disconnectChannel(this, sipCallId, callId, remoteNumber);
                     // Marked after disconnectChannel so that a later terminateCall on this object
                     // does not tear it down a second time.
                     isDisconnected = 1;
                 }
                 else
                 {
-                    log.Info("CallState : UNKNOWN - UNKNOWN " + unique);
+                    log.Info("CallState : UNKNOWN - UNKNOWN " + sipCallId);
                 }
             }
             catch (Exception e)
@@ -195,12 +195,12 @@ namespace TaldeLia
             {
                 // Extract headers
                 string fromHeader = TelephonyAccount.GetHeaderData(prm.rdata.wholeMsg, "From");
-                string localNumber = getNumber(fromHeader);
-                string localName = getDisplayName(fromHeader);
+                string remoteNumber = getNumber(fromHeader);
+                string remoteName = getDisplayName(fromHeader);
                 string replacesCallid = TelephonyAccount.GetHeaderData(prm.rdata.wholeMsg, "Replaces");  // which call is replaced
                 string newCallId = TelephonyAccount.GetHeaderData(prm.rdata.wholeMsg, "Call-ID");        // new call id to replace
 
-                log.Info("Initiate ReplacesCall:" + replacesCallid + " New Callid:" + newCallId + "-" + localNumber);
+                log.Info("Initiate ReplacesCall:" + replacesCallid + " New Callid:" + newCallId + "-" + remoteNumber);
             }
             catch (Exception e)
             {
@@ -218,23 +218,23 @@ namespace TaldeLia
                     // The User-Agent value is read as "prefix_host"; the part after the first
                     // underscore is taken as the serving host name.
                     var userAgent = extractUserAgent(prm.rdata.wholeMsg);
-                    string[] cs = userAgent.Split('_');
-                    if (cs.Length > 1 && !string.IsNullOrEmpty(cs[1]))
+                    string[] userAgentParts = userAgent.Split('_');
+                    if (userAgentParts.Length > 1 && !string.IsNullOrEmpty(userAgentParts[1]))
                     {
                         // A different host in a re-INVITE means calls moved to another server;
                         // calls tied to the old host are dropped before the new one is recorded.
                         // The first host seen is only stored.
-                        if (!string.Equals(TelephonyApplication.callHostname, cs[1]))
+                        if (!string.Equals(TelephonyApplication.callHostname, userAgentParts[1]))
                         {
                             if (!string.IsNullOrEmpty(TelephonyApplication.callHostname))
                             {
-                                log.Info("Onbased onCallRxReinvite of changing hostname oldhostname:" + TelephonyApplication.callHostname + " vs newHostName:" + cs[1] + " then clear all cureent calls");
+                                log.Info("Onbased onCallRxReinvite of changing hostname oldhostname:" + TelephonyApplication.callHostname + " vs newHostName:" + userAgentParts[1] + " then clear all cureent calls");
                                 TelephonyApplication.dropFailoverCalls(TelephonyApplication.callHostname);
-                                TelephonyApplication.callHostname = cs[1];
+                                TelephonyApplication.callHostname = userAgentParts[1];
                             }
                             else
                             {
-                                TelephonyApplication.callHostname = cs[1];
+                                TelephonyApplication.callHostname = userAgentParts[1];
                             }
 
                         }
@@ -275,16 +275,16 @@ namespace TaldeLia
                 log.Info(string.Format("Detect Replaced for new Channel:{0}", prm.newCallId));
 
                 // Build new ActiveCall with same account
-                ActiveCall tmpcall1 = new ActiveCall(TelephonyApplication.acc, prm.newCallId);
-                CallInfo ci = tmpcall1.getInfo();
-                string localNumber = getNumber(ci.remoteUri);
-                string localName = getDisplayName(ci.remoteUri);
-                tmpcall1.Number = localNumber;
-                tmpcall1.Name = localName;
+                ActiveCall newCall = new ActiveCall(TelephonyApplication.acc, prm.newCallId);
+                CallInfo ci = newCall.getInfo();
+                string remoteNumber = getNumber(ci.remoteUri);
+                string remoteName = getDisplayName(ci.remoteUri);
+                newCall.Number = remoteNumber;
+                newCall.Name = remoteName;
 
-                log.Info(string.Format("Add new call on Replaced call:{0}-{1}-{2}-{3}", ci.id, tmpcall1.uuid, ci.callIdString, localNumber));
+                log.Info(string.Format("Add new call on Replaced call:{0}-{1}-{2}-{3}", ci.id, newCall.uuid, ci.callIdString, remoteNumber));
 
-                TelephonyApplication.startCall(tmpcall1, ci.id, ci.callIdString, callType, "IN", localNumber, localName, false, pjsip_inv_state.PJSIP_INV_STATE_INCOMING);
+                TelephonyApplication.startCall(newCall, ci.id, ci.callIdString, callType, "IN", remoteNumber, remoteName, false, pjsip_inv_state.PJSIP_INV_STATE_INCOMING);
             }
             catch (Exception ex)
             {
