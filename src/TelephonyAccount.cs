@@ -201,15 +201,15 @@ namespace TaldeLia
                 if (DashBoard.isManualDialPressed || DashBoard.isBreakPausePressed)
                 {
                     log.Info($"Onbased isManualDialPressed:{DashBoard.isManualDialPressed} / isBreakPausePressed:{DashBoard.isBreakPausePressed} on role Agent:{Login.loginUserRole} onIncomingCall decline cureent calls");
-                    CallOpParam prm1 = null;
+                    CallOpParam hangupParam = null;
                     // This Call object only exists to send the decline, and the method returns
                     // before anything else is set up; it and its parameters are disposed as in the
                     // busy paths.
                     Call call = new Call(this, prm.callId);
-                    prm1 = new CallOpParam();
-                    prm1.statusCode = pjsip_status_code.PJSIP_SC_DECLINE;
-                    call.hangup(prm1);
-                    prm1.Dispose();
+                    hangupParam = new CallOpParam();
+                    hangupParam.statusCode = pjsip_status_code.PJSIP_SC_DECLINE;
+                    call.hangup(hangupParam);
+                    hangupParam.Dispose();
                     call.Dispose();
                     return;
                 }
@@ -278,13 +278,13 @@ namespace TaldeLia
                         }
                         log.Info("ChannelID:" + info.id + " Incoming Call Received from :" + remoteNumber + " to number:" + number + " callid:" + info.callIdString);
                         DashBoard.remoteNumber = this.remoteNumber + " ";
-                        CallOpParam prm1 = new CallOpParam();
+                        CallOpParam ringingParam = new CallOpParam();
                         // 180 Ringing is sent first; the 200 OK comes later, either from the user
                         // or from auto-answer.
-                        prm1.statusCode = pjsip_status_code.PJSIP_SC_RINGING;
+                        ringingParam.statusCode = pjsip_status_code.PJSIP_SC_RINGING;
                         try
                         {
-                            call.answer(prm1);
+                            call.answer(ringingParam);
                             if (ConfigureProperties.autoanswer)
                             {
                                 // Auto-answer waits one second after the 180 Ringing so the caller
@@ -312,16 +312,16 @@ namespace TaldeLia
                     else
                     {
                         log.Error($"Decaline call on Mode={ConfigureProperties.singlemode} and total call count={TelephonyApplication.activeCallData.GetCallCount()}");
-                        Call call1 = null;
-                        CallOpParam prm1 = null;
+                        Call call = null;
+                        CallOpParam hangupParam = null;
                         try
                         {
                             // Rejected calls get 486 Busy Here, and the temporary Call and its
                             // parameters are disposed in finally even if the hangup throws.
-                            call1 = new Call(this, prm.callId);
-                            prm1 = new CallOpParam();
-                            prm1.statusCode = pjsip_status_code.PJSIP_SC_BUSY_HERE;
-                            call1.hangup(prm1);
+                            call = new Call(this, prm.callId);
+                            hangupParam = new CallOpParam();
+                            hangupParam.statusCode = pjsip_status_code.PJSIP_SC_BUSY_HERE;
+                            call.hangup(hangupParam);
                         }
                         catch (Exception e)
                         {
@@ -329,8 +329,8 @@ namespace TaldeLia
                         }
                         finally
                         {
-                            prm1?.Dispose();
-                            call1?.Dispose();
+                            hangupParam?.Dispose();
+                            call?.Dispose();
                         }
                         return;
                     }
@@ -358,11 +358,11 @@ namespace TaldeLia
                         }
                         log.Info("Incoming Call Received from :" + remoteNumber + ", to number:" + number + ",on activecallcount:" + TelephonyApplication.callSummary.getActiveCalls());
                         DashBoard.remoteNumber = this.remoteNumber + " ";
-                        CallOpParam prm1 = new CallOpParam();
-                        prm1.statusCode = pjsip_status_code.PJSIP_SC_RINGING;
+                        CallOpParam ringingParam = new CallOpParam();
+                        ringingParam.statusCode = pjsip_status_code.PJSIP_SC_RINGING;
                         try
                         {
-                            call.answer(prm1);
+                            call.answer(ringingParam);
                         }
                         catch (Exception e)
                         {
@@ -372,13 +372,13 @@ namespace TaldeLia
                     else
                     {
                         Call call = null;
-                        CallOpParam prm1 = null;
+                        CallOpParam hangupParam = null;
                         try
                         {
                             call = new Call(this, prm.callId);
-                            prm1 = new CallOpParam();
-                            prm1.statusCode = pjsip_status_code.PJSIP_SC_BUSY_HERE;
-                            call.hangup(prm1);
+                            hangupParam = new CallOpParam();
+                            hangupParam.statusCode = pjsip_status_code.PJSIP_SC_BUSY_HERE;
+                            call.hangup(hangupParam);
                         }
                         catch (Exception e)
                         {
@@ -386,7 +386,7 @@ namespace TaldeLia
                         }
                         finally
                         {
-                            prm1?.Dispose();
+                            hangupParam?.Dispose();
                             call?.Dispose();
                         }
                     }
