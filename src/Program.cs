@@ -18,9 +18,9 @@ namespace TaldeLia
         {
             // A named system mutex allows only one running copy; a second start only shows the
             // message and exits. The using block holds the mutex until the first copy closes.
-            using (Mutex mutexObj = new Mutex(true, "TaldeLia_UniqueMutexName", out bool result))
+            using (Mutex mutex = new Mutex(true, "TaldeLia_UniqueMutexName", out bool createdNew))
             {
-                if (!result)
+                if (!createdNew)
                 {
                     MessageBox.Show(
                         "TaldeLia Instance is already running...\n" +
