@@ -28,7 +28,7 @@ namespace TaldeLia
             {
                 BuddyInfo buddyInfo = getInfo();
                 string subStateName = buddyInfo.subStateName;
-                String buddy_uri = findbuddyURI(buddyInfo.uri);
+                String subscriberNumber = findbuddyURI(buddyInfo.uri);
                 string subscriptionStatus = buddyInfo.presStatus.status.ToString();
                 // Status text is split at the first space, except that a leading "On The Phone" is
                 // kept whole, so "Talk 1002" gives status "Talk" and remote party "1002".
@@ -38,11 +38,11 @@ namespace TaldeLia
                 // dropped before any lamp update.
                 if (String.IsNullOrEmpty(currentstatus))
                 {
-                    log.Info("Could not process status of empty restuen string of status for : " + buddyInfo.presStatus.statusText.ToString() + " subscribeUser:" + buddy_uri);
+                    log.Info("Could not process status of empty restuen string of status for : " + buddyInfo.presStatus.statusText.ToString() + " subscribeUser:" + subscriberNumber);
                     return;
                 }
 
-                log.Info("SuscriberUser:" + buddy_uri + ",State:" + subStateName + ",status:" + subscriptionStatus + ",currentstatus:" + currentstatus
+                log.Info("SuscriberUser:" + subscriberNumber + ",State:" + subStateName + ",status:" + subscriptionStatus + ",currentstatus:" + currentstatus
                     + ",remoteparty:" + remoteparty);
                 // Park events describe a parking lot, not the extension's own state, so they only
                 // touch the park records and never reach the lamp display.
@@ -102,13 +102,13 @@ namespace TaldeLia
                     blfDataModel.RemoteParty = "";
                     // The offline payload always carries a non-null Number, so the display can
                     // still locate the lamp for an extension whose URI did not parse.
-                    blfDataModel.Number = buddy_uri == null ? "" : buddy_uri;
+                    blfDataModel.Number = subscriberNumber == null ? "" : subscriberNumber;
                     blfDataModel.ExtensionType = "VOIP";
                     TelephonyApplication.activeBuddy.updateStatus(blfDataModel);
                     return;
                 }
 
-                blfDataModel.Number = buddy_uri;
+                blfDataModel.Number = subscriberNumber;
                 // Only "Call" (in any case) marks the extension as the caller; every other status,
                 // including idle ones, is reported as recipient.
                 if (currentstatus.ToLower().Equals("call"))
@@ -128,11 +128,11 @@ namespace TaldeLia
                 switch (currentstatus)
                 {
                     case "Call":
-                        StoreTalkingPair(buddy_uri, remoteparty);
+                        StoreTalkingPair(subscriberNumber, remoteparty);
                         blfDataModel.CallStatus = "ringing";
                         break;
                     case "Ring":
-                        StoreTalkingPair(buddy_uri, remoteparty);
+                        StoreTalkingPair(subscriberNumber, remoteparty);
                         blfDataModel.CallStatus = "ringing";
                         break;
                     case "Talk":
@@ -145,7 +145,7 @@ namespace TaldeLia
                         }
                         else
                         {
-                            StoreTalkingPair(buddy_uri, remoteparty);
+                            StoreTalkingPair(subscriberNumber, remoteparty);
                             blfDataModel.CallStatus = "confirmed";
                         }
                         break;
