@@ -76,7 +76,7 @@ namespace TaldeLia
             }
         }
 
-        public void createNewCall(string number, string name, bool isVideo, string tag1, string tag2)
+        public void createNewCall(string number, string name, bool isVideo, string tagValue, string tagName)
         {
             try
             {
@@ -94,11 +94,11 @@ namespace TaldeLia
                 {
                     // Calls are addressed to the registrar when one is set, otherwise to the
                     // configured domain.
-                    makeCall("<sip:" + number + "@" + ConfigureProperties.domain + ">", TelephonyApplication.getPRM(isVideo, tag1, tag2));
+                    makeCall("<sip:" + number + "@" + ConfigureProperties.domain + ">", TelephonyApplication.getPRM(isVideo, tagValue, tagName));
                 }
                 else
                 {
-                    makeCall("<sip:" + number + "@" + ConfigureProperties.registrarServer + ">", TelephonyApplication.getPRM(isVideo, tag1, tag2));
+                    makeCall("<sip:" + number + "@" + ConfigureProperties.registrarServer + ">", TelephonyApplication.getPRM(isVideo, tagValue, tagName));
                 }
             }
             catch (Exception ex)

@@ -1180,7 +1180,7 @@ namespace pjsua2xamarin
         /// dialed or any dial during break. The number is reserved before the call is created, so a
         /// double click does not place two calls.
         /// </summary>
-        public static async void MakeCall(string number, bool isVideo, string tag1, string tag2, string dialName, string labelContactChange)
+        public static async void MakeCall(string number, bool isVideo, string tagValue, string tagName, string dialName, string labelContactChange)
         {
             try
             {
@@ -1225,7 +1225,7 @@ namespace pjsua2xamarin
                         {
                             HoldCallonBtn(currentActiveCall, "");
                         }
-                        ac.createNewCall(number, dialName, isVideo, tag1, tag2);
+                        ac.createNewCall(number, dialName, isVideo, tagValue, tagName);
 
                         log.Info("Dialing Sent " + number);
                         lastdialed = number;
@@ -1973,11 +1973,11 @@ namespace pjsua2xamarin
 
         /// <summary>
         /// Builds the shared prm for a new call: audio only, or one video stream, depending on
-        /// showVideoCall and isVideo. It then adds custom SIP headers chosen by tag2 with tag1 as the
-        /// value. When either tag is empty, or tag2 is unknown, a fresh empty SipTxOption replaces
+        /// showVideoCall and isVideo. It then adds custom SIP headers chosen by tagName with tagValue as the
+        /// value. When either tag is empty, or tagName is unknown, a fresh empty SipTxOption replaces
         /// any headers left from earlier.
         /// </summary>
-        public static CallOpParam getPRM(bool isVideo, string tag1, string tag2)
+        public static CallOpParam getPRM(bool isVideo, string tagValue, string tagName)
         {
             if (string.Equals(ConfigureProperties.showVideoCall, "true"))
             {
@@ -2007,9 +2007,9 @@ namespace pjsua2xamarin
 
             try
             {
-                if (!string.IsNullOrEmpty(tag1) && !string.IsNullOrEmpty(tag2))
+                if (!string.IsNullOrEmpty(tagValue) && !string.IsNullOrEmpty(tagName))
                 {
-                    log.Info("Finding tag from Event:" + tag1 + ",tag2:" + tag2);
+                    log.Info("Finding tag from Event:" + tagValue + ",tag2:" + tagName);
                     bool headerFlag = false;
                     SipHeaderVector infoVector = null;
                     SipTxOption sto = null;
@@ -2021,21 +2021,21 @@ namespace pjsua2xamarin
 
                     // This check is separate from the chain below, so "X-Conferencecall" never
                     // also matches there.
-                    if (String.Equals("X-Conferencecall", tag2))
+                    if (String.Equals("X-Conferencecall", tagName))
                     {
                         log.Info("uc conference call tag");
                         infoVector = new SipHeaderVector();
 
                         headerFlag = true;
                         eventHeader = new SipHeader();
-                        eventHeader.hName = tag2;
-                        eventHeader.hValue = tag1;
+                        eventHeader.hName = tagName;
+                        eventHeader.hValue = tagValue;
                         infoVector.Add(eventHeader);
 
                     }
 
 
-                    if (String.Equals("ConnectBarging", tag2))
+                    if (String.Equals("ConnectBarging", tagName))
                     {
                         log.Info("connect bargin call tag");
                         infoVector = new SipHeaderVector();
@@ -2043,20 +2043,20 @@ namespace pjsua2xamarin
                         headerFlag = true;
                         eventHeader = new SipHeader();
                         eventHeader.hName = "X-operatordialinbargin";
-                        eventHeader.hValue = tag1;
+                        eventHeader.hValue = tagValue;
                         infoVector.Add(eventHeader);
                     }
-                    else if (String.Equals("connectcall", tag2))
+                    else if (String.Equals("connectcall", tagName))
                     {
                         infoVector = new SipHeaderVector();
 
                         headerFlag = true;
                         eventHeader = new SipHeader();
                         eventHeader.hName = "X-coral-connect-uuid";
-                        eventHeader.hValue = tag1;
+                        eventHeader.hValue = tagValue;
                         infoVector.Add(eventHeader);
                     }
-                    else if (String.Equals("GroupCall", tag2))
+                    else if (String.Equals("GroupCall", tagName))
                     {
 
                         infoVector = new SipHeaderVector();
@@ -2068,7 +2068,7 @@ namespace pjsua2xamarin
 
                         infoVector.Add(eventHeader);
                     }
-                    else if (String.Equals("Pa-List", tag2))
+                    else if (String.Equals("Pa-List", tagName))
                     {
 
                         infoVector = new SipHeaderVector();
@@ -2079,12 +2079,12 @@ namespace pjsua2xamarin
                         brodcastHeader.hValue = "true";
                         eventHeader = new SipHeader();
                         eventHeader.hName = "X-Pa-List";
-                        eventHeader.hValue = tag1;
+                        eventHeader.hValue = tagValue;
 
                         infoVector.Add(brodcastHeader);
                         infoVector.Add(eventHeader);
                     }
-                    else if (String.Equals("Public-Emergency", tag2))
+                    else if (String.Equals("Public-Emergency", tagName))
                     {
                         log.Info("public emergency call tag");
                         infoVector = new SipHeaderVector();
@@ -2092,11 +2092,11 @@ namespace pjsua2xamarin
                         headerFlag = true;
                         brodcastHeader = new SipHeader();
                         brodcastHeader.hName = "X-Public-Emergency";
-                        brodcastHeader.hValue = tag1;
+                        brodcastHeader.hValue = tagValue;
 
                         infoVector.Add(brodcastHeader);
                     }
-                    else if(String.Equals(tag2, "department") || String.Equals(tag2, "zone"))
+                    else if(String.Equals(tagName, "department") || String.Equals(tagName, "zone"))
                     {
                         headerFlag = true;
                         infoVector = new SipHeaderVector();
@@ -2106,14 +2106,14 @@ namespace pjsua2xamarin
                         brodcastHeader.hValue = "true";
 
                          //dept or zone
-                        if (String.Equals(tag2, "department")) {
+                        if (String.Equals(tagName, "department")) {
                             eventHeader = new SipHeader();
                             eventHeader.hName = "X-Dept";
-                            eventHeader.hValue = tag1;
-                        }else if (String.Equals(tag2, "zone")) {
+                            eventHeader.hValue = tagValue;
+                        }else if (String.Equals(tagName, "zone")) {
                             eventHeader = new SipHeader();
                             eventHeader.hName = "X-Zone";
-                            eventHeader.hValue = tag1;
+                            eventHeader.hValue = tagValue;
                         }                       
                         puiHeader = new SipHeader();
                         puiHeader.hName = "X-BrodcastRecordUUID";
