@@ -609,24 +609,24 @@ namespace TaldeLia
 
                         if (apiResponse?.status == "OK" && apiResponse.data != null)
                         {
-                            var obj = apiResponse.data;
+                            var callTypeData = apiResponse.data;
 
-                            if (TelephonyApplication.AS != obj.AS)
-                                TelephonyApplication.AS = obj.AS;
-                            if (TelephonyApplication.AT != obj.AT)
-                                TelephonyApplication.AT = obj.AT;
-                            if (TelephonyApplication.AV != obj.AV)
-                                TelephonyApplication.AV = obj.AV;
-                            if (TelephonyApplication.AB != obj.AB)
-                                TelephonyApplication.AB = obj.AB;
+                            if (TelephonyApplication.AS != callTypeData.AS)
+                                TelephonyApplication.AS = callTypeData.AS;
+                            if (TelephonyApplication.AT != callTypeData.AT)
+                                TelephonyApplication.AT = callTypeData.AT;
+                            if (TelephonyApplication.AV != callTypeData.AV)
+                                TelephonyApplication.AV = callTypeData.AV;
+                            if (TelephonyApplication.AB != callTypeData.AB)
+                                TelephonyApplication.AB = callTypeData.AB;
 
                             try
                             {
 
                             TelephonyApplication.UrgentCallList.Clear();
-                            if (obj.AV_list != null && obj.AV_list.Count > 0)
+                            if (callTypeData.AV_list != null && callTypeData.AV_list.Count > 0)
                             {
-                                var sortedList = obj.AV_list
+                                var sortedList = callTypeData.AV_list
                                     .Where(x => int.TryParse(x.rank?.Trim(), out _))
                                     .OrderByDescending(x => Convert.ToInt32(x.rank.Trim()))
                                     .ToList();
@@ -953,18 +953,18 @@ namespace TaldeLia
 
                     if (apiResponse?.status == "OK" && apiResponse.data != null)
                     {
-                        var obj = apiResponse.data;
-                        TelephonyApplication.AS = obj.AS;
-                        TelephonyApplication.AT = obj.AT;
-                        TelephonyApplication.AV = obj.AV;
-                        TelephonyApplication.AB = obj.AB;
+                        var callTypeData = apiResponse.data;
+                        TelephonyApplication.AS = callTypeData.AS;
+                        TelephonyApplication.AT = callTypeData.AT;
+                        TelephonyApplication.AV = callTypeData.AV;
+                        TelephonyApplication.AB = callTypeData.AB;
 
                     try
                     {
                           TelephonyApplication.UrgentCallList.Clear();
-                        if (obj.AV_list?.Count > 0)
+                        if (callTypeData.AV_list?.Count > 0)
                             {
-                                var sortedList = obj.AV_list
+                                var sortedList = callTypeData.AV_list
                                     .Where(x => int.TryParse(x.rank, out _)) // filter non-numeric
                                     .OrderByDescending(x => int.Parse(x.rank))
                                     .ToList();
