@@ -362,7 +362,7 @@ namespace TaldeLia
         public async Task<string> InsertPDCContact(string name, string contact, string department, string directorytype)
         {
 
-            string isSucess = "";
+            string result = "";
             await Task.Run(() =>
             {
                 try
@@ -388,17 +388,17 @@ namespace TaldeLia
                         command.Parameters.AddWithValue("@directoryuser", Login.loginUserName);
 
                         command.ExecuteNonQuery();
-                        isSucess = "Sucess";
+                        result = "Sucess";
                     }
                 }
                 catch (Exception ex)
                 {
-                    isSucess = ex.GetBaseException().Message;
+                    result = ex.GetBaseException().Message;
                     log.Error(string.Format("Exception in InsertPDCContact Error: {0}", ex));
                 }
                 return;
             });
-            return isSucess;
+            return result;
         }
 
         /// <summary>
