@@ -249,7 +249,7 @@ namespace TaldeLia
         {
             try
             {
-                HttpWebResponse response = await SendRequest($"{apiUrl}", Login.token, payload);
+                HttpWebResponse response = await SendRequest(apiUrl, Login.token, payload);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     await ProcessApiResponse(response);
@@ -264,7 +264,7 @@ namespace TaldeLia
                     if (!string.IsNullOrEmpty(newToken))
                     {
                         //retry the request with updated token
-                        response = await SendRequest($"{apiUrl}", Login.token, payload);
+                        response = await SendRequest(apiUrl, Login.token, payload);
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                          
