@@ -2,7 +2,7 @@ namespace TaldeLia
 {
     partial class DashBoard
     {
-        // Dispose(bool) is in DashBoard.14.cs; the fields are declared in DashBoard.cs.
+        // Dispose(bool) is in DashBoard.UrgentCallsAndAudio.cs; the fields are declared in DashBoard.cs.
 
         #region Windows Form Designer generated code
 
