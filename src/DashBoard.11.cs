@@ -738,12 +738,12 @@ namespace TaldeLia
             try
             {
                 
-                text1 = textBox1.Text;
+                transferNumber = textBox1.Text;
 
                 //this code acts for ocapi login credentails
                 if (Login.loginUserRole == "ROLE_OCADMIN")
                 {
-                    TelephonyApplication.AttendentTransferBtn(TelephonyApplication.currentActiveCall, text1);
+                    TelephonyApplication.AttendentTransferBtn(TelephonyApplication.currentActiveCall, transferNumber);
                 }
                 else
                 {
@@ -755,7 +755,7 @@ namespace TaldeLia
                     //Case 2 if isbtn3partyconfPressed is False call the below method so that it invokes the exception if required
                     else
                     {
-                        TelephonyApplication.AttendentTransferBtn(TelephonyApplication.currentActiveCall, text1);
+                        TelephonyApplication.AttendentTransferBtn(TelephonyApplication.currentActiveCall, transferNumber);
                     }
                 }
                 
@@ -770,8 +770,8 @@ namespace TaldeLia
 
         private void btnblindTxfr_Click(object sender, EventArgs e)
         {
-            text1 = textBox1.Text;
-            blindTransfer(text1);
+            transferNumber = textBox1.Text;
+            blindTransfer(transferNumber);
         }
 
 

@@ -35,7 +35,7 @@ namespace TaldeLia
         private static int activeCallColumnHeight = 25;
         private static int activeCallFontHeight = 15;
 
-        public static string text1 = null;
+        public static string transferNumber = null;
         public static volatile int HoldCallCount = 0;
 
         public static bool isStartCallPressed = false;
