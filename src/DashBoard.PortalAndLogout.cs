@@ -712,7 +712,7 @@ namespace TaldeLia
                     foreach (DataRow row in callrows)
                     {
                         callID = row["CallID"].ToString();
-                        ActiveCall call = (ActiveCall)ActiveCallManager.Instance.GetCall(callID);
+                        ActiveCall call = ActiveCallManager.Instance.GetCall(callID);
                         if (call != null)
                         {
                             try

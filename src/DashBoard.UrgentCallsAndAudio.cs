@@ -89,7 +89,7 @@ namespace TaldeLia
                 if (talkingcall != null && talkingcall.Length > 0)
                 {
                     log.Info(string.Format("Executing on initiatePark for Talking call:{0} CallState:{1}", talkingcall[0]["CallID"], talkingcall[0]["CallState"]));
-                    ActiveCall currentActiveCall = (ActiveCall)ActiveCallManager.Instance.GetCall(talkingcall[0]["CallID"].ToString());
+                    ActiveCall currentActiveCall = ActiveCallManager.Instance.GetCall(talkingcall[0]["CallID"].ToString());
                     log.Info(string.Format("Executing on initiatePark for Talking call:[{0}]-[{1}]",currentActiveCall?.uuid, talkingcall[0]["CallID"]));
                     if (currentActiveCall != null)
                     {
