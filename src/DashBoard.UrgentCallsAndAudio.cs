@@ -348,8 +348,8 @@ namespace TaldeLia
                     if (!urgentCallStartTimes.ContainsKey(phone))
                     {
                         DateTime joinTime;
-                        if (long.TryParse(item.joined_epoch, out long eput))
-                            joinTime = DateTimeOffset.FromUnixTimeSeconds(eput).LocalDateTime;
+                        if (long.TryParse(item.joined_epoch, out long joinedEpoch))
+                            joinTime = DateTimeOffset.FromUnixTimeSeconds(joinedEpoch).LocalDateTime;
                         else
                             joinTime = DateTime.Now;
 
