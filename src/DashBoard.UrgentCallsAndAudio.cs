@@ -738,8 +738,8 @@ namespace TaldeLia
                 // device name.
                 if (String.Equals(ConfigureProperties.ringdevice, ""))
                 {
-                    ConfigureProperties.UpdateKeyValue("DEVICE", "ringdevice", RenderDeviceSpeaker);
-                    log.Info("Due to missing default configuration set ringdevice:" + RenderDeviceSpeaker);
+                    ConfigureProperties.UpdateKeyValue("DEVICE", "ringdevice", RenderDeviceRinger);
+                    log.Info("Due to missing default configuration set ringdevice:" + RenderDeviceRinger);
                 }
                 else
                 {
@@ -748,8 +748,8 @@ namespace TaldeLia
 
                 if (String.Equals(ConfigureProperties.speakerdevice, ""))
                 {
-                    ConfigureProperties.UpdateKeyValue("DEVICE", "speakerdevice", RenderDeviceRinger);
-                    log.Info("Due to missing default configuration set speakerdevice:" + RenderDeviceRinger);
+                    ConfigureProperties.UpdateKeyValue("DEVICE", "speakerdevice", RenderDeviceSpeaker);
+                    log.Info("Due to missing default configuration set speakerdevice:" + RenderDeviceSpeaker);
                 }
                 else
                 {
