@@ -89,7 +89,7 @@ namespace TaldeLia
                 if (talkingcall != null && talkingcall.Length > 0)
                 {
                     log.Info(string.Format("Executing on initiatePark for Talking call:{0} CallState:{1}", talkingcall[0]["CallID"], talkingcall[0]["CallState"]));
-                    ActiveCall currentActiveCall = (ActiveCall)ActiveCallManager.Instance.GetCall(talkingcall[0]["CallID"].ToString());
+                    ActiveCall currentActiveCall = ActiveCallManager.Instance.GetCall(talkingcall[0]["CallID"].ToString());
                     log.Info(string.Format("Executing on initiatePark for Talking call:[{0}]-[{1}]",currentActiveCall?.uuid, talkingcall[0]["CallID"]));
                     if (currentActiveCall != null)
                     {
@@ -348,8 +348,8 @@ namespace TaldeLia
                     if (!urgentCallStartTimes.ContainsKey(phone))
                     {
                         DateTime joinTime;
-                        if (long.TryParse(item.joined_epoch, out long eput))
-                            joinTime = DateTimeOffset.FromUnixTimeSeconds(eput).LocalDateTime;
+                        if (long.TryParse(item.joined_epoch, out long joinedEpoch))
+                            joinTime = DateTimeOffset.FromUnixTimeSeconds(joinedEpoch).LocalDateTime;
                         else
                             joinTime = DateTime.Now;
 
@@ -738,8 +738,8 @@ namespace TaldeLia
                 // device name.
                 if (String.Equals(ConfigureProperties.ringdevice, ""))
                 {
-                    ConfigureProperties.UpdateKeyValue("DEVICE", "ringdevice", RenderDeviceSpeaker);
-                    log.Info("Due to missing default configuration set ringdevice:" + RenderDeviceSpeaker);
+                    ConfigureProperties.UpdateKeyValue("DEVICE", "ringdevice", RenderDeviceRinger);
+                    log.Info("Due to missing default configuration set ringdevice:" + RenderDeviceRinger);
                 }
                 else
                 {
@@ -748,8 +748,8 @@ namespace TaldeLia
 
                 if (String.Equals(ConfigureProperties.speakerdevice, ""))
                 {
-                    ConfigureProperties.UpdateKeyValue("DEVICE", "speakerdevice", RenderDeviceRinger);
-                    log.Info("Due to missing default configuration set speakerdevice:" + RenderDeviceRinger);
+                    ConfigureProperties.UpdateKeyValue("DEVICE", "speakerdevice", RenderDeviceSpeaker);
+                    log.Info("Due to missing default configuration set speakerdevice:" + RenderDeviceSpeaker);
                 }
                 else
                 {
