@@ -237,7 +237,7 @@ namespace TaldeLia
 
                         // If the row has no CallID, ToString throws here; the inner catch logs it
                         // and no call is answered.
-                        ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                        ActiveCall activeCall = ActiveCallManager.Instance.GetCall(incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         TelephonyApplication.AnswerCallonBtn(activeCall, incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                     }
 
@@ -385,16 +385,16 @@ namespace TaldeLia
                             // Before a held call is resumed, the current active call is put on
                             // hold unless it is the same call, so only one call is talking at a
                             // time.
-                            if (TelephonyApplication.currentActiveCall != null && ((ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) as ActiveCall) != TelephonyApplication.currentActiveCall)
+                            if (TelephonyApplication.currentActiveCall != null && ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) != TelephonyApplication.currentActiveCall)
                             {
                                 TelephonyApplication.HoldCallonBtn(TelephonyApplication.currentActiveCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             }
-                            ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                            ActiveCall activeCall = ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             TelephonyApplication.UnHoldCallonBtn(activeCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         }
                         else if (Object.Equals(activeCallGrid.Rows[e.RowIndex].Cells["Status"].Value, "Talking"))
                         {
-                            ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                            ActiveCall activeCall = ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             TelephonyApplication.HoldCallonBtn(activeCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         }
 

@@ -226,7 +226,7 @@ namespace TaldeLia
                 if (numberOfRingingCalls != null && numberOfRingingCalls.Length > 0)
                 {
                     log.Info("Executing Start Enter Pickup Call for Answer callid:" + numberOfRingingCalls[0]["CallID"].ToString());
-                    var callToAnswer = ActiveCallManager.Instance.GetCall(numberOfRingingCalls[0]["CallID"].ToString()) as ActiveCall;
+                    var callToAnswer = ActiveCallManager.Instance.GetCall(numberOfRingingCalls[0]["CallID"].ToString());
                     if (callToAnswer != null)
                     {
                         status = true;
@@ -287,7 +287,7 @@ namespace TaldeLia
                                 if (numberOfTalkingCalls != null && numberOfTalkingCalls.Length > 0)
                                 {
                                     log.Info($"Executing Start ESC for Talking call Disconnect callid:{numberOfTalkingCalls[0]["CallID"]} CallState:{numberOfTalkingCalls[0]["CallState"]}");
-                                    ActiveCall callToHangup = ActiveCallManager.Instance.GetCall(numberOfTalkingCalls[0]["CallID"].ToString()) as ActiveCall;
+                                    ActiveCall callToHangup = ActiveCallManager.Instance.GetCall(numberOfTalkingCalls[0]["CallID"].ToString());
                                     log.Info($"Execute ESC for Talk call on for termination callid:[{callToHangup?.uuid}]-[{numberOfTalkingCalls[0]["CallID"]}]" );
                                     if (callToHangup != null)
                                     {
@@ -323,7 +323,7 @@ namespace TaldeLia
                                     if (numberOfHoldingCalls != null && numberOfHoldingCalls.Length > 0)
                                     {
                                         log.Info($"Executing Start ESC for Hold call Disconnect callid:{numberOfHoldingCalls[0]["CallID"]} CallState:{numberOfHoldingCalls[0]["CallState"]}");
-                                        ActiveCall callHoldToHangup = ActiveCallManager.Instance.GetCall(numberOfHoldingCalls[0]["CallID"].ToString()) as ActiveCall;
+                                        ActiveCall callHoldToHangup = ActiveCallManager.Instance.GetCall(numberOfHoldingCalls[0]["CallID"].ToString());
                                         log.Info($"Execute ESC for Hold call on for termination callid:[{callHoldToHangup?.uuid}]-[{numberOfHoldingCalls[0]["CallID"]}]");
                                         if (callHoldToHangup != null)
                                         {
@@ -826,7 +826,7 @@ namespace TaldeLia
                 {
                     callid = sortedFilterCallData[0]["CallID"].ToString();
                     log.Info("On Answer ACD Call getting callid to answer:" + callid);
-                    TelephonyApplication.AnswerCallonBtn(ActiveCallManager.Instance.GetCall(callid) as ActiveCall, callid);
+                    TelephonyApplication.AnswerCallonBtn(ActiveCallManager.Instance.GetCall(callid), callid);
                 }
 
             }
@@ -854,7 +854,7 @@ namespace TaldeLia
                 {
                     callid = sortedFilterCallData[0]["CallID"].ToString();
                     log.Info("On AnswerAnyCalls getting callid to answer:" + callid);
-                    TelephonyApplication.AnswerCallonBtn(ActiveCallManager.Instance.GetCall(callid) as ActiveCall, callid);
+                    TelephonyApplication.AnswerCallonBtn(ActiveCallManager.Instance.GetCall(callid), callid);
                 }
             }
             catch (Exception ex)
@@ -976,7 +976,7 @@ namespace TaldeLia
                             if (holdCallsData != null && holdCallsData.Length > 0)
                             {
                                 callid = holdCallsData[0]["CallID"].ToString();
-                                lastHoldCall = ActiveCallManager.Instance.GetCall(callid) as ActiveCall; ;
+                                lastHoldCall = ActiveCallManager.Instance.GetCall(callid);
 
 
                                 // The current active call is captured before the unhold, since
@@ -1060,8 +1060,8 @@ namespace TaldeLia
                     if (conferenceCallsData != null && conferenceCallsData.Length >= 2)
                     {
 
-                        var firstConferenceCall = ActiveCallManager.Instance.GetCall(conferenceCallsData[0]["CallID"].ToString()) as ActiveCall;
-                        var secondConferenceCall = ActiveCallManager.Instance.GetCall(conferenceCallsData[1]["CallID"].ToString()) as ActiveCall;
+                        var firstConferenceCall = ActiveCallManager.Instance.GetCall(conferenceCallsData[0]["CallID"].ToString());
+                        var secondConferenceCall = ActiveCallManager.Instance.GetCall(conferenceCallsData[1]["CallID"].ToString());
 
                         if (firstConferenceCall != null && secondConferenceCall != null)
                         {

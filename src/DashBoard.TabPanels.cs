@@ -37,7 +37,7 @@ namespace TaldeLia
                     string callId = callsdata[0]["CallID"].ToString();
                     // The row's CallID is mapped back to the live call object. A row whose call is
                     // no longer registered ends in the log line below.
-                    ActiveCall currentActiveCall = (ActiveCall)ActiveCallManager.Instance.GetCall(callId);
+                    ActiveCall currentActiveCall = ActiveCallManager.Instance.GetCall(callId);
                     if (currentActiveCall != null)
                     {
                         TelephonyApplication.HoldCallonBtn(currentActiveCall, callId);
@@ -80,7 +80,7 @@ namespace TaldeLia
                     string Callstatus = callsdata[0]["CallStatus"].ToString();
                     log.Info("On Key Press Getting Holdcallsdata number:" + Calleridnumber + ",status:" + Callstatus);
                     string callId = callsdata[0]["CallID"].ToString();
-                    ActiveCall holdingCall = (ActiveCall)ActiveCallManager.Instance.GetCall(callId);
+                    ActiveCall holdingCall = ActiveCallManager.Instance.GetCall(callId);
                     // There is no second call to put aside here, so the held call is simply
                     // resumed.
                     if (TelephonyApplication.currentActiveCall == null || TelephonyApplication.currentActiveCall == holdingCall)
