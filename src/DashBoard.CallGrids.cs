@@ -124,8 +124,7 @@ namespace TaldeLia
                     }
                 };
 
-                int g = GetEqualGridHeight();
-                incomingCallGrid.Height = g;
+                incomingCallGrid.Height = GetEqualGridHeight();
                 incomingCallGrid.Width = callgridPanel.Width;
                 // The grid sits directly under the 30-pixel header strip, because panelPadding is
                 // 0.
@@ -143,10 +142,8 @@ namespace TaldeLia
                 // One row is created per possible call and all are hidden by the reset below, so
                 // calls appear by showing rows rather than adding them.
                 this.incomingCallGrid.RowCount = pjsua2xamarin.TelephonyApplication.maxCalls;
-                var customFont = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.incomingCallGrid.Font = customFont;
-                var customFont1 = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.incomingCallGrid.Font = customFont1;
+                this.incomingCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
+                this.incomingCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
                 this.incomingCallGrid.BorderStyle = BorderStyle.Fixed3D;
                 // Seven columns; the double-click handlers look up cells by the names "Number",
                 // "Status", "ChannelID" and "CallID", so renaming a column breaks those lookups.
@@ -288,8 +285,7 @@ namespace TaldeLia
                     urgentCallGrid.Bottom + 2
                 );
 
-                int field3 = GetEqualGridHeight();
-                activeCallGrid.Height = field3;
+                activeCallGrid.Height = GetEqualGridHeight();
                 activeCallGrid.Width = callgridPanel.Width;
                 activeCallGridLabel.Width = callgridPanel.Width;
                 activeCallGrid.BackgroundColor = Color.LightGray;
@@ -299,10 +295,8 @@ namespace TaldeLia
                 this.activeCallGrid.Visible = true;
                 this.activeCallGrid.RowTemplate.Height = 20;
                 this.activeCallGrid.RowCount = pjsua2xamarin.TelephonyApplication.maxCalls;
-                var customFont = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.activeCallGrid.Font = customFont;
-                var customFont1 = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.activeCallGrid.Font = customFont1;
+                this.activeCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
+                this.activeCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
                 this.activeCallGrid.BorderStyle = BorderStyle.Fixed3D;
                 this.activeCallGrid.RowsDefaultCellStyle.BackColor = Color.FromArgb(26, 32, 53);
                 this.activeCallGrid.RowsDefaultCellStyle.ForeColor = Color.White;

@@ -619,10 +619,9 @@ namespace TaldeLia
                     // contacts tab.
                     if (DatabaseHelper.Instance.ImportCSVData(csvFile))
                     {
-                        List<ContactInfo> _list = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
                         // Replacing contactlist is what makes later exports include the imported
                         // rows.
-                        contactlist = _list;
+                        contactlist = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
                         MessageBox.Show("CSV contacts imported successfully.\nClick the contacts button again to see the updates.", "Import Success...", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                     }

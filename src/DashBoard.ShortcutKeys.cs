@@ -711,8 +711,7 @@ namespace TaldeLia
 
                                     // Fetch the value of the specific cell within the selected row, e.g., the "Contact" column
                                     contactNumberText = dataGridViewContacts.Rows[selectedRowIndex].Cells["Contact"].Value.ToString();
-                                    string tempText = txtContactSearch.Text;
-                                    log.Info("Getting dataGridViewContacts Searching contact:" + tempText);
+                                    log.Info("Getting dataGridViewContacts Searching contact:" + txtContactSearch.Text);
                                     txtContactSearch.Text = "";
                                 }
                                 else

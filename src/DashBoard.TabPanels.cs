@@ -459,8 +459,7 @@ namespace TaldeLia
                 dataGridViewParkedCalls.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewParkedCalls.ScrollBars = ScrollBars.Vertical;
                 dataGridViewParkedCalls.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.None;
-                System.Drawing.Font rowFont = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
-                dataGridViewParkedCalls.Font = rowFont;
+                dataGridViewParkedCalls.Font = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
 
                 // Set up columns
                 dataGridViewParkedCalls.ReadOnly = true;
@@ -658,8 +657,7 @@ namespace TaldeLia
                 dataGridViewCdrs.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewCdrs.ScrollBars = ScrollBars.Both;
                 dataGridViewCdrs.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.None;
-                System.Drawing.Font rowFont = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
-                dataGridViewCdrs.Font = rowFont;
+                dataGridViewCdrs.Font = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
 
                 // Set up columns - ensure correct order
                 dataGridViewCdrs.ReadOnly = true;
@@ -723,8 +721,7 @@ namespace TaldeLia
                 // A header double-click gives RowIndex -1 and is skipped.
                 if (e.RowIndex >= 0)
                 {
-                    var cell = dataGridViewCdrs.Rows[e.RowIndex].Cells["Number"];
-                    string number = cell.Value.ToString();
+                    string number = dataGridViewCdrs.Rows[e.RowIndex].Cells["Number"].Value.ToString();
                     string name = dataGridViewCdrs.Rows[e.RowIndex].Cells["Name"].Value.ToString();
                     // The caller id takes the form number(name), for example "5551234(Desk)".
                     string callerId = number + "(" + name + ")";
