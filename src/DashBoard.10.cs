@@ -508,15 +508,15 @@ namespace TaldeLia
                         var btn = new DSS();
                         log.Info("Adding New DSS :" + item.Contact);
                         // Wraps to a new row once the next button's right edge would reach the
-                        // panel width; the counter i is 1-based, so the first button on a row sits
+                        // panel width; the counter dssButtonColumn is 1-based, so the first button on a row sits
                         // at x = 0. With width 125 and spacing 10, the 6th button on a row needs
                         // 135 * 6 = 810 pixels.
-                        if (((buttonWidth + spacing) * i) >= tabDSSPanel.Width)
+                        if (((buttonWidth + spacing) * dssButtonColumn) >= tabDSSPanel.Width)
                         {
                             yaxis = yaxis + buttonHeight + 10;
-                            i = 1;
+                            dssButtonColumn = 1;
                         }
-                        int xaxis = (buttonWidth + spacing) * (i - 1);
+                        int xaxis = (buttonWidth + spacing) * (dssButtonColumn - 1);
 
                         if (item.ExtensionType == null || item.ExtensionType == "Phone")
                         {
@@ -539,7 +539,7 @@ namespace TaldeLia
                         isNew = true;
                         listBuddy.Add(item.Contact);
                         pjsua2xamarin.TelephonyApplication.activeBuddy.Add(addBuddyInfo(item.Contact, btn.DSSType, item.Name, btn));
-                        i++;
+                        dssButtonColumn++;
                     }
                     else if ((listBuddy.Contains(item.Contact) && item.hideDss) || updateDssPanel(item.Contact))
                     {

@@ -76,7 +76,7 @@ namespace TaldeLia
                 lableContactName.Text = "";
                 // The hold count is reset after it has been read above.
                 DashBoard.HoldCallCount = 0;
-                player1.Stop();
+                incomingRingPlayer.Stop();
                 panel16.Hide();
                 RecordingAnnouncement = false;
 
@@ -105,7 +105,7 @@ namespace TaldeLia
             {
                 try
                 {
-                    player1.Play();
+                    incomingRingPlayer.Play();
                     buttonAnswer.Show();
                     this.Text = "Incoming Call from.." + remoteNumber;
                     labelContact.Text = "Incoming Call: " + remoteNumber;
@@ -149,7 +149,7 @@ namespace TaldeLia
                 }
 
 
-                player1.Stop();
+                incomingRingPlayer.Stop();
                 connectionStartTime = DateTime.Now;
                 // A new timer is created for each confirmed call and replaces the field; the one
                 // it replaces is stopped and disposed first.
@@ -832,7 +832,7 @@ namespace TaldeLia
                 
                 isWebView21Initialized = true;
 
-                if(count == 0)
+                if(webViewSetupCount == 0)
                 {
                     // A random folder under the temp path gives each run its own WebView2 profile,
                     // so no cookies or cache are shared between runs.
@@ -892,8 +892,8 @@ namespace TaldeLia
                         SendDataToWebApp(dataToSend);
                     };
 
-                    // count and the initialized flag both block a second setup.
-                    count += 1;
+                    // webViewSetupCount and the initialized flag both block a second setup.
+                    webViewSetupCount += 1;
                 }
                 
             }

@@ -63,12 +63,12 @@ namespace TaldeLia
         private ToolStripMenuItem option1CdrsToolStripMenuItem;
         private static Font rowFont;
         private DateTime connectionStartTime;
-        System.Media.SoundPlayer player1 = new SoundPlayer(ConfigureProperties.TONES_RINGING_INCOMING);
+        System.Media.SoundPlayer incomingRingPlayer = new SoundPlayer(ConfigureProperties.TONES_RINGING_INCOMING);
         private bool isCallConfirmed = false;
         private bool isContextMenuOpen = false;
         private bool isWebView21Initialized = false;
         public bool RecordingAnnouncement = false;
-        private int count = 0;
+        private int webViewSetupCount = 0;
         private System.Windows.Forms.Timer durationTimer;
         private Panel tabCdrsgridPanel = new Panel();
         private Panel cdrsSearchPanel = new Panel();
@@ -191,7 +191,7 @@ namespace TaldeLia
         private Button buttonShowCdrs = new Button();
         private Button buttonShowParkedCalls = new Button();
         private Button buttonScratchPad = new Button();
-        private int i = 1;
+        private int dssButtonColumn = 1;
         private int yaxis = 20;
         private ContextMenuStrip activeCallMenu;
         private ContextMenuStrip incomingCallMenu;
@@ -381,13 +381,13 @@ namespace TaldeLia
                     pjsua2xamarin.TelephonyApplication.webApi.StartApiPolling();
                     // A one-second WinForms timer, so onTimer runs on the UI thread. It is a
                     // local, so nothing here stops or disposes it.
-                    System.Windows.Forms.Timer onload1 = new System.Windows.Forms.Timer
+                    System.Windows.Forms.Timer gridRefreshTimer = new System.Windows.Forms.Timer
                     {
                         Interval = 1000,
                     };
 
-                    onload1.Tick += onTimer;
-                    onload1.Start();
+                    gridRefreshTimer.Tick += onTimer;
+                    gridRefreshTimer.Start();
 
                     //// Initialize the urgent duration timer
                     InitUrgentDurationTimer();
