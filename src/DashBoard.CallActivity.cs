@@ -148,7 +148,7 @@ namespace TaldeLia
             try
             {
 
-                DataRow[] activeDataRow = TelephonyApplication.activeCallData.getRinginCallsData();
+                DataRow[] ringingData = TelephonyApplication.activeCallData.getRinginCallsData();
 
                 // Every row is hidden first and only the rows that still have a call are shown
                 // again, so a call that stopped ringing disappears without its row being removed.
@@ -158,10 +158,10 @@ namespace TaldeLia
                 }
 
 
-                if (activeDataRow != null && activeDataRow.Length != 0)
+                if (ringingData != null && ringingData.Length != 0)
                 {
                     int count = 0;
-                    foreach (DataRow dr in activeDataRow)
+                    foreach (DataRow dr in ringingData)
                     {
 
                         incomingCallGrid.Rows[count].Visible = true;
@@ -222,7 +222,7 @@ namespace TaldeLia
                 incomingCallGrid.Refresh();
                 // The per-type and parked counters are written the same way in both branches. Only
                 // the ringing-count label differs.
-                if(activeDataRow.Length > 0)
+                if(ringingData.Length > 0)
                 {
                     ascntlabl.Text = string.Format("{0}",TelephonyApplication.AS);
                     avcntlabl.Text = string.Format("{0}",TelephonyApplication.AV);
@@ -232,9 +232,9 @@ namespace TaldeLia
 
                     // The count in brackets appears only when two or more calls are ringing. A
                     // single call shows no number.
-                    if (activeDataRow.Length > 1)
+                    if (ringingData.Length > 1)
                     {
-                        receiveCountLebel.Text = string.Format("({0})",activeDataRow.Length);
+                        receiveCountLebel.Text = string.Format("({0})",ringingData.Length);
                     }
                     else
                     {
@@ -399,8 +399,8 @@ namespace TaldeLia
 
                 // The held call is shown only when no call is actually talking, so a live call's
                 // details are never replaced by a held one.
-                DataRow[] heldData = TelephonyApplication.activeCallData.getActualTalkingCall();
-                if (heldData.Length == 0)
+                DataRow[] talkingData = TelephonyApplication.activeCallData.getActualTalkingCall();
+                if (talkingData.Length == 0)
                 {
                     DataRow[] holdData = TelephonyApplication.activeCallData.getHoldCallsData();
 

@@ -437,15 +437,15 @@ namespace TaldeLia
             // Buttons per row. For example, a panelWidth of 400 with 80-pixel buttons and spacing
             // 1 gives (399)/(81) = 4.
             int columns = (panelWidth - spacing) / (buttonWidth + spacing);
-            int verticalInnerSpacing = 10;
-            // verticalInnerSpacing serves as the y position of the current button row and grows by
+            int rowY = 10;
+            // rowY is the y position of the current button row and grows by
             // one button height plus spacing on each wrap.
             if (Login.loginUserRole != "ROLE_OCADMIN")
             {
-                verticalInnerSpacing = 5;
+                rowY = 5;
             } else
             {
-                verticalInnerSpacing = 10;
+                rowY = 10;
             }
             for (int i = 0; i < shortcutLabels.Length; i++)
             {
@@ -460,7 +460,7 @@ namespace TaldeLia
                 }
                 btn.TextAlign = ContentAlignment.MiddleCenter;
                 btn.Size = new System.Drawing.Size(buttonWidth, buttonHeight);
-                btn.Location = new Point(startX, verticalInnerSpacing);
+                btn.Location = new Point(startX, rowY);
                 btn.FlatStyle = FlatStyle.Flat;
                 btn.FlatAppearance.BorderSize = 0;
                 btn.BackColor = Color.MediumSeaGreen;
@@ -475,7 +475,7 @@ namespace TaldeLia
                 if ((i + 1) % columns == 0)
                 {
                     startX = 10;
-                    verticalInnerSpacing += buttonHeight + spacing;
+                    rowY += buttonHeight + spacing;
                 }
             }
 

@@ -42,21 +42,21 @@ namespace TaldeLia
                 }
                 contextContactsMenuStrip1 = new ContextMenuStrip();
                 string contactId = "";
-                string directoryType = "";
-                // contactId and supportedDss read the same "Contact" cell. The first is used for
+                string contactDss = "";
+                // contactId and selectedNumber read the same "Contact" cell. The first is used for
                 // the DSS lookup; the second is matched against contactlist to find the contact's
                 // DSS field.
                 contactId = dataGridViewContacts.Rows[dataGridViewContacts.SelectedRows[0].Index].Cells["Contact"].Value.ToString();
                 // Column 3 holds the directory label. Only rows labelled "PDC" get the Remove and
                 // Update items, so global directory entries cannot be edited from this menu.
                 string cellValue = dataGridViewContacts.Rows[dataGridViewContacts.SelectedRows[0].Index].Cells[3].Value.ToString();
-                string supportedDss = dataGridViewContacts.Rows[dataGridViewContacts.SelectedRows[0].Index].Cells["Contact"]?.Value?.ToString();
-                // If the grid row has no matching entry in contactlist, directoryType stays "" and
+                string selectedNumber = dataGridViewContacts.Rows[dataGridViewContacts.SelectedRows[0].Index].Cells["Contact"]?.Value?.ToString();
+                // If the grid row has no matching entry in contactlist, contactDss stays "" and
                 // only existingDSS decides between Add and Remove.
-                var contact = contactlist.FirstOrDefault(c => c.Contact == supportedDss);
+                var contact = contactlist.FirstOrDefault(c => c.Contact == selectedNumber);
                 if (contact != null)
                 {
-                    directoryType = contact.DSS;
+                    contactDss = contact.DSS;
                 }
                 DSS existingDSS = GetExistingDSS(contactId);
 
@@ -73,7 +73,7 @@ namespace TaldeLia
                 // "Add DSS" appears only when no DSS exists for this contact and its DSS field is
                 // not "1". In every other case the menu offers "Remove DSS", so a contact never
                 // gets both items.
-                if (existingDSS == null && !string.Equals(directoryType, "1"))
+                if (existingDSS == null && !string.Equals(contactDss, "1"))
                 {
                     option1ContactsToolStripMenuItem = new ToolStripMenuItem("Add DSS");
                     option1ContactsToolStripMenuItem.Click -= option1ContactsToolStripMenuItem_Click;

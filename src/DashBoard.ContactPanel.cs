@@ -397,12 +397,12 @@ namespace TaldeLia
                 }
 
                 // Subtract any adjustments as needed
-                int gridwidth = 10;
+                int widthMargin = 10;
                 // The grid starts 30 pixels below the search panel and is 30 pixels shorter than
                 // the space that leaves, so it fits inside the tab.
                 int gridheight = this.tabContactgridPanel.Height - this.contactSearchPanel.Height - 30;
 
-                this.dataGridViewContacts.Size = new System.Drawing.Size(this.tabContactgridPanel.Width - gridwidth, gridheight);
+                this.dataGridViewContacts.Size = new System.Drawing.Size(this.tabContactgridPanel.Width - widthMargin, gridheight);
                 this.dataGridViewContacts.Location = new Point(2, this.contactSearchPanel.Height + 30);
                 this.dataGridViewContacts.BackgroundColor = Color.FromArgb(229, 228, 226);
                 this.dataGridViewContacts.ForeColor = Color.Black;

@@ -222,22 +222,22 @@ namespace TaldeLia
             {
                 log.Info($"Initiating answerCallWithKey to Pickup Call for Answer");
 
-                var numberOfRingingCalls = TelephonyApplication.activeCallData.getRinginCallsData();
-                if (numberOfRingingCalls != null && numberOfRingingCalls.Length > 0)
+                var ringingCalls = TelephonyApplication.activeCallData.getRinginCallsData();
+                if (ringingCalls != null && ringingCalls.Length > 0)
                 {
-                    log.Info("Executing Start Enter Pickup Call for Answer callid:" + numberOfRingingCalls[0]["CallID"].ToString());
-                    var callToAnswer = ActiveCallManager.Instance.GetCall(numberOfRingingCalls[0]["CallID"].ToString());
+                    log.Info("Executing Start Enter Pickup Call for Answer callid:" + ringingCalls[0]["CallID"].ToString());
+                    var callToAnswer = ActiveCallManager.Instance.GetCall(ringingCalls[0]["CallID"].ToString());
                     if (callToAnswer != null)
                     {
                         status = true;
-                        TelephonyApplication.AnswerCallonBtn(callToAnswer, numberOfRingingCalls[0]["CallID"].ToString());
+                        TelephonyApplication.AnswerCallonBtn(callToAnswer, ringingCalls[0]["CallID"].ToString());
                     }
                     else
                     {
-                        log.Info($"No Active Call found with answerCallWithKey to Pickup Call Answer callid:{numberOfRingingCalls[0]["CallID"]}");
+                        log.Info($"No Active Call found with answerCallWithKey to Pickup Call Answer callid:{ringingCalls[0]["CallID"]}");
                     }
 
-                    log.Info($"Executing Completed Enter Pickup Call for Answer callid:{numberOfRingingCalls[0]["CallID"]}");
+                    log.Info($"Executing Completed Enter Pickup Call for Answer callid:{ringingCalls[0]["CallID"]}");
                 }
 
                 log.Info($"Completed answerCallWithKey to Pickup Call for Answer");
@@ -283,22 +283,22 @@ namespace TaldeLia
                             {
                                 // Escape ends the first talking call. If there is none, it ends
                                 // the first held call. At most one call ends per press.
-                                var numberOfTalkingCalls = TelephonyApplication.activeCallData.getTalkingCallsData();
-                                if (numberOfTalkingCalls != null && numberOfTalkingCalls.Length > 0)
+                                var talkingCalls = TelephonyApplication.activeCallData.getTalkingCallsData();
+                                if (talkingCalls != null && talkingCalls.Length > 0)
                                 {
-                                    log.Info($"Executing Start ESC for Talking call Disconnect callid:{numberOfTalkingCalls[0]["CallID"]} CallState:{numberOfTalkingCalls[0]["CallState"]}");
-                                    ActiveCall callToHangup = ActiveCallManager.Instance.GetCall(numberOfTalkingCalls[0]["CallID"].ToString());
-                                    log.Info($"Execute ESC for Talk call on for termination callid:[{callToHangup?.uuid}]-[{numberOfTalkingCalls[0]["CallID"]}]" );
+                                    log.Info($"Executing Start ESC for Talking call Disconnect callid:{talkingCalls[0]["CallID"]} CallState:{talkingCalls[0]["CallState"]}");
+                                    ActiveCall callToHangup = ActiveCallManager.Instance.GetCall(talkingCalls[0]["CallID"].ToString());
+                                    log.Info($"Execute ESC for Talk call on for termination callid:[{callToHangup?.uuid}]-[{talkingCalls[0]["CallID"]}]" );
                                     if (callToHangup != null)
                                     {
                                         // When a conference leg is dropped, the first row still
                                         // tied to that conference ID goes back to Talking and
                                         // active. The remaining party then shows as a normal call.
-                                        if (Equals(numberOfTalkingCalls[0]["CallState"], "Conference"))
+                                        if (Equals(talkingCalls[0]["CallState"], "Conference"))
                                         {
-                                            log.Info($"Executing Disconnect Conference callid and total conference count = {numberOfTalkingCalls.Length}");
-                                            TelephonyApplication.TerminateCall(callToHangup, numberOfTalkingCalls[0]["CallID"].ToString());
-                                            var holdConfReTalkCalls = TelephonyApplication.activeCallData.getSelectedConferenceCallsData(numberOfTalkingCalls[0]["CallID"].ToString());
+                                            log.Info($"Executing Disconnect Conference callid and total conference count = {talkingCalls.Length}");
+                                            TelephonyApplication.TerminateCall(callToHangup, talkingCalls[0]["CallID"].ToString());
+                                            var holdConfReTalkCalls = TelephonyApplication.activeCallData.getSelectedConferenceCallsData(talkingCalls[0]["CallID"].ToString());
                                             if (holdConfReTalkCalls != null && holdConfReTalkCalls.Length > 0)
                                             {
                                                 var dataToUpdate = new Dictionary<string, object>
@@ -311,23 +311,23 @@ namespace TaldeLia
                                         }
                                         else
                                         {
-                                            TelephonyApplication.TerminateCall(callToHangup, numberOfTalkingCalls[0]["CallID"].ToString());
+                                            TelephonyApplication.TerminateCall(callToHangup, talkingCalls[0]["CallID"].ToString());
                                         }
                                     }
-                                    log.Info("Executing Completed ESC for Disconnect callid:" + numberOfTalkingCalls[0]["CallID"].ToString());
+                                    log.Info("Executing Completed ESC for Disconnect callid:" + talkingCalls[0]["CallID"].ToString());
 
                                 }
                                 else
                                 {
-                                    var numberOfHoldingCalls = TelephonyApplication.activeCallData.getHoldCallsData();
-                                    if (numberOfHoldingCalls != null && numberOfHoldingCalls.Length > 0)
+                                    var holdingCalls = TelephonyApplication.activeCallData.getHoldCallsData();
+                                    if (holdingCalls != null && holdingCalls.Length > 0)
                                     {
-                                        log.Info($"Executing Start ESC for Hold call Disconnect callid:{numberOfHoldingCalls[0]["CallID"]} CallState:{numberOfHoldingCalls[0]["CallState"]}");
-                                        ActiveCall callHoldToHangup = ActiveCallManager.Instance.GetCall(numberOfHoldingCalls[0]["CallID"].ToString());
-                                        log.Info($"Execute ESC for Hold call on for termination callid:[{callHoldToHangup?.uuid}]-[{numberOfHoldingCalls[0]["CallID"]}]");
+                                        log.Info($"Executing Start ESC for Hold call Disconnect callid:{holdingCalls[0]["CallID"]} CallState:{holdingCalls[0]["CallState"]}");
+                                        ActiveCall callHoldToHangup = ActiveCallManager.Instance.GetCall(holdingCalls[0]["CallID"].ToString());
+                                        log.Info($"Execute ESC for Hold call on for termination callid:[{callHoldToHangup?.uuid}]-[{holdingCalls[0]["CallID"]}]");
                                         if (callHoldToHangup != null)
                                         {
-                                            TelephonyApplication.TerminateCall(callHoldToHangup, numberOfHoldingCalls[0]["CallID"].ToString());
+                                            TelephonyApplication.TerminateCall(callHoldToHangup, holdingCalls[0]["CallID"].ToString());
                                         }
                                     }
                                 }

@@ -435,8 +435,8 @@ namespace TaldeLia
 
                 // The grid height subtracts the search row, the tab strip and a 65 px margin. For
                 // example, 600 - 28 - 30 - 65 = 477.
-                int optionPanelHeight = tabParkedCallsgridPanel.Height - ParkedCallsSearchPanel.Height - tabsPanel.Height - 65;
-                dataGridViewParkedCalls.Size = new System.Drawing.Size(tabParkedCallsgridPanel.Width - 5, optionPanelHeight);
+                int parkedGridHeight = tabParkedCallsgridPanel.Height - ParkedCallsSearchPanel.Height - tabsPanel.Height - 65;
+                dataGridViewParkedCalls.Size = new System.Drawing.Size(tabParkedCallsgridPanel.Width - 5, parkedGridHeight);
                 // 28 + 30 - 30 puts the grid directly under the 28 px search row.
                 dataGridViewParkedCalls.Location = new System.Drawing.Point(3, (ParkedCallsSearchPanel.Height + tabsPanel.Height - 30));
 
@@ -570,14 +570,14 @@ namespace TaldeLia
                 // required.
                 if (e.RowIndex >= 0 && dataGridViewParkedCalls.SelectedRows.Count > 0)
                 {
-                    string callerName = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Number"].Value.ToString();
-                    string calledParty = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Name"].Value.ToString();
+                    string callerNumber = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Number"].Value.ToString();
+                    string callerName = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Name"].Value.ToString();
                     string sessionuuid = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["sessionuuid"].Value.ToString();
-                    log.Info("On UnarkedCalls_CellDoubleClick hit Unpark for Number:" + callerName + "-" + calledParty + "-" + sessionuuid);
+                    log.Info("On UnarkedCalls_CellDoubleClick hit Unpark for Number:" + callerNumber + "-" + callerName + "-" + sessionuuid);
                     // The number, the stored session id and the "connectcall" mode are passed so
                     // the call connects to the parked session instead of dialing fresh. The name
                     // goes in both name arguments.
-                    TelephonyApplication.MakeCall(callerName, false, sessionuuid, "connectcall", calledParty, calledParty);
+                    TelephonyApplication.MakeCall(callerNumber, false, sessionuuid, "connectcall", callerName, callerName);
                     // Clearing the selection means a second double-click must pick a row again.
                     dataGridViewParkedCalls.ClearSelection();
                 }
