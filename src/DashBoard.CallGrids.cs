@@ -124,8 +124,7 @@ namespace TaldeLia
                     }
                 };
 
-                int g = GetEqualGridHeight();
-                incomingCallGrid.Height = g;
+                incomingCallGrid.Height = GetEqualGridHeight();
                 incomingCallGrid.Width = callgridPanel.Width;
                 // The grid sits directly under the 30-pixel header strip, because panelPadding is
                 // 0.
@@ -143,10 +142,8 @@ namespace TaldeLia
                 // One row is created per possible call and all are hidden by the reset below, so
                 // calls appear by showing rows rather than adding them.
                 this.incomingCallGrid.RowCount = pjsua2xamarin.TelephonyApplication.maxCalls;
-                var customFont = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.incomingCallGrid.Font = customFont;
-                var customFont1 = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.incomingCallGrid.Font = customFont1;
+                this.incomingCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
+                this.incomingCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
                 this.incomingCallGrid.BorderStyle = BorderStyle.Fixed3D;
                 // Seven columns; the double-click handlers look up cells by the names "Number",
                 // "Status", "ChannelID" and "CallID", so renaming a column breaks those lookups.
@@ -237,7 +234,7 @@ namespace TaldeLia
 
                         // If the row has no CallID, ToString throws here; the inner catch logs it
                         // and no call is answered.
-                        ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                        ActiveCall activeCall = ActiveCallManager.Instance.GetCall(incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         TelephonyApplication.AnswerCallonBtn(activeCall, incomingCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                     }
 
@@ -288,8 +285,7 @@ namespace TaldeLia
                     urgentCallGrid.Bottom + 2
                 );
 
-                int field3 = GetEqualGridHeight();
-                activeCallGrid.Height = field3;
+                activeCallGrid.Height = GetEqualGridHeight();
                 activeCallGrid.Width = callgridPanel.Width;
                 activeCallGridLabel.Width = callgridPanel.Width;
                 activeCallGrid.BackgroundColor = Color.LightGray;
@@ -299,10 +295,8 @@ namespace TaldeLia
                 this.activeCallGrid.Visible = true;
                 this.activeCallGrid.RowTemplate.Height = 20;
                 this.activeCallGrid.RowCount = pjsua2xamarin.TelephonyApplication.maxCalls;
-                var customFont = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.activeCallGrid.Font = customFont;
-                var customFont1 = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
-                this.activeCallGrid.Font = customFont1;
+                this.activeCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
+                this.activeCallGrid.Font = new System.Drawing.Font("Nirmala UI", 9, FontStyle.Bold);
                 this.activeCallGrid.BorderStyle = BorderStyle.Fixed3D;
                 this.activeCallGrid.RowsDefaultCellStyle.BackColor = Color.FromArgb(26, 32, 53);
                 this.activeCallGrid.RowsDefaultCellStyle.ForeColor = Color.White;
@@ -385,16 +379,16 @@ namespace TaldeLia
                             // Before a held call is resumed, the current active call is put on
                             // hold unless it is the same call, so only one call is talking at a
                             // time.
-                            if (TelephonyApplication.currentActiveCall != null && ((ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) as ActiveCall) != TelephonyApplication.currentActiveCall)
+                            if (TelephonyApplication.currentActiveCall != null && ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString()) != TelephonyApplication.currentActiveCall)
                             {
                                 TelephonyApplication.HoldCallonBtn(TelephonyApplication.currentActiveCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             }
-                            ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                            ActiveCall activeCall = ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             TelephonyApplication.UnHoldCallonBtn(activeCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         }
                         else if (Object.Equals(activeCallGrid.Rows[e.RowIndex].Cells["Status"].Value, "Talking"))
                         {
-                            ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
+                            ActiveCall activeCall = ActiveCallManager.Instance.GetCall(activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                             TelephonyApplication.HoldCallonBtn(activeCall, activeCallGrid.Rows[e.RowIndex].Cells["CallID"].Value.ToString());
                         }
 
@@ -443,15 +437,15 @@ namespace TaldeLia
             // Buttons per row. For example, a panelWidth of 400 with 80-pixel buttons and spacing
             // 1 gives (399)/(81) = 4.
             int columns = (panelWidth - spacing) / (buttonWidth + spacing);
-            int verticalInnerSpacing = 10;
-            // verticalInnerSpacing serves as the y position of the current button row and grows by
+            int rowY = 10;
+            // rowY is the y position of the current button row and grows by
             // one button height plus spacing on each wrap.
             if (Login.loginUserRole != "ROLE_OCADMIN")
             {
-                verticalInnerSpacing = 5;
+                rowY = 5;
             } else
             {
-                verticalInnerSpacing = 10;
+                rowY = 10;
             }
             for (int i = 0; i < shortcutLabels.Length; i++)
             {
@@ -466,7 +460,7 @@ namespace TaldeLia
                 }
                 btn.TextAlign = ContentAlignment.MiddleCenter;
                 btn.Size = new System.Drawing.Size(buttonWidth, buttonHeight);
-                btn.Location = new Point(startX, verticalInnerSpacing);
+                btn.Location = new Point(startX, rowY);
                 btn.FlatStyle = FlatStyle.Flat;
                 btn.FlatAppearance.BorderSize = 0;
                 btn.BackColor = Color.MediumSeaGreen;
@@ -481,7 +475,7 @@ namespace TaldeLia
                 if ((i + 1) % columns == 0)
                 {
                     startX = 10;
-                    verticalInnerSpacing += buttonHeight + spacing;
+                    rowY += buttonHeight + spacing;
                 }
             }
 

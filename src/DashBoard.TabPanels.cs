@@ -37,7 +37,7 @@ namespace TaldeLia
                     string callId = callsdata[0]["CallID"].ToString();
                     // The row's CallID is mapped back to the live call object. A row whose call is
                     // no longer registered ends in the log line below.
-                    ActiveCall currentActiveCall = (ActiveCall)ActiveCallManager.Instance.GetCall(callId);
+                    ActiveCall currentActiveCall = ActiveCallManager.Instance.GetCall(callId);
                     if (currentActiveCall != null)
                     {
                         TelephonyApplication.HoldCallonBtn(currentActiveCall, callId);
@@ -80,7 +80,7 @@ namespace TaldeLia
                     string Callstatus = callsdata[0]["CallStatus"].ToString();
                     log.Info("On Key Press Getting Holdcallsdata number:" + Calleridnumber + ",status:" + Callstatus);
                     string callId = callsdata[0]["CallID"].ToString();
-                    ActiveCall holdingCall = (ActiveCall)ActiveCallManager.Instance.GetCall(callId);
+                    ActiveCall holdingCall = ActiveCallManager.Instance.GetCall(callId);
                     // There is no second call to put aside here, so the held call is simply
                     // resumed.
                     if (TelephonyApplication.currentActiveCall == null || TelephonyApplication.currentActiveCall == holdingCall)
@@ -435,8 +435,8 @@ namespace TaldeLia
 
                 // The grid height subtracts the search row, the tab strip and a 65 px margin. For
                 // example, 600 - 28 - 30 - 65 = 477.
-                int optionPanelHeight = tabParkedCallsgridPanel.Height - ParkedCallsSearchPanel.Height - tabsPanel.Height - 65;
-                dataGridViewParkedCalls.Size = new System.Drawing.Size(tabParkedCallsgridPanel.Width - 5, optionPanelHeight);
+                int parkedGridHeight = tabParkedCallsgridPanel.Height - ParkedCallsSearchPanel.Height - tabsPanel.Height - 65;
+                dataGridViewParkedCalls.Size = new System.Drawing.Size(tabParkedCallsgridPanel.Width - 5, parkedGridHeight);
                 // 28 + 30 - 30 puts the grid directly under the 28 px search row.
                 dataGridViewParkedCalls.Location = new System.Drawing.Point(3, (ParkedCallsSearchPanel.Height + tabsPanel.Height - 30));
 
@@ -459,8 +459,7 @@ namespace TaldeLia
                 dataGridViewParkedCalls.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewParkedCalls.ScrollBars = ScrollBars.Vertical;
                 dataGridViewParkedCalls.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.None;
-                System.Drawing.Font rowFont = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
-                dataGridViewParkedCalls.Font = rowFont;
+                dataGridViewParkedCalls.Font = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
 
                 // Set up columns
                 dataGridViewParkedCalls.ReadOnly = true;
@@ -571,14 +570,14 @@ namespace TaldeLia
                 // required.
                 if (e.RowIndex >= 0 && dataGridViewParkedCalls.SelectedRows.Count > 0)
                 {
-                    string callerName = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Number"].Value.ToString();
-                    string calledParty = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Name"].Value.ToString();
+                    string callerNumber = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Number"].Value.ToString();
+                    string callerName = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["Caller Name"].Value.ToString();
                     string sessionuuid = dataGridViewParkedCalls.Rows[e.RowIndex].Cells["sessionuuid"].Value.ToString();
-                    log.Info("On UnarkedCalls_CellDoubleClick hit Unpark for Number:" + callerName + "-" + calledParty + "-" + sessionuuid);
+                    log.Info("On UnarkedCalls_CellDoubleClick hit Unpark for Number:" + callerNumber + "-" + callerName + "-" + sessionuuid);
                     // The number, the stored session id and the "connectcall" mode are passed so
                     // the call connects to the parked session instead of dialing fresh. The name
                     // goes in both name arguments.
-                    TelephonyApplication.MakeCall(callerName, false, sessionuuid, "connectcall", calledParty, calledParty);
+                    TelephonyApplication.MakeCall(callerNumber, false, sessionuuid, "connectcall", callerName, callerName);
                     // Clearing the selection means a second double-click must pick a row again.
                     dataGridViewParkedCalls.ClearSelection();
                 }
@@ -658,8 +657,7 @@ namespace TaldeLia
                 dataGridViewCdrs.RowsDefaultCellStyle.ForeColor = Color.Black;
                 dataGridViewCdrs.ScrollBars = ScrollBars.Both;
                 dataGridViewCdrs.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.None;
-                System.Drawing.Font rowFont = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
-                dataGridViewCdrs.Font = rowFont;
+                dataGridViewCdrs.Font = new System.Drawing.Font("Nirmala UI", 10, FontStyle.Bold);
 
                 // Set up columns - ensure correct order
                 dataGridViewCdrs.ReadOnly = true;
@@ -723,8 +721,7 @@ namespace TaldeLia
                 // A header double-click gives RowIndex -1 and is skipped.
                 if (e.RowIndex >= 0)
                 {
-                    var cell = dataGridViewCdrs.Rows[e.RowIndex].Cells["Number"];
-                    string number = cell.Value.ToString();
+                    string number = dataGridViewCdrs.Rows[e.RowIndex].Cells["Number"].Value.ToString();
                     string name = dataGridViewCdrs.Rows[e.RowIndex].Cells["Name"].Value.ToString();
                     // The caller id takes the form number(name), for example "5551234(Desk)".
                     string callerId = number + "(" + name + ")";

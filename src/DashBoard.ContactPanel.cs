@@ -397,12 +397,12 @@ namespace TaldeLia
                 }
 
                 // Subtract any adjustments as needed
-                int gridwidth = 10;
+                int widthMargin = 10;
                 // The grid starts 30 pixels below the search panel and is 30 pixels shorter than
                 // the space that leaves, so it fits inside the tab.
                 int gridheight = this.tabContactgridPanel.Height - this.contactSearchPanel.Height - 30;
 
-                this.dataGridViewContacts.Size = new System.Drawing.Size(this.tabContactgridPanel.Width - gridwidth, gridheight);
+                this.dataGridViewContacts.Size = new System.Drawing.Size(this.tabContactgridPanel.Width - widthMargin, gridheight);
                 this.dataGridViewContacts.Location = new Point(2, this.contactSearchPanel.Height + 30);
                 this.dataGridViewContacts.BackgroundColor = Color.FromArgb(229, 228, 226);
                 this.dataGridViewContacts.ForeColor = Color.Black;
@@ -619,10 +619,9 @@ namespace TaldeLia
                     // contacts tab.
                     if (DatabaseHelper.Instance.ImportCSVData(csvFile))
                     {
-                        List<ContactInfo> _list = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
                         // Replacing contactlist is what makes later exports include the imported
                         // rows.
-                        contactlist = _list;
+                        contactlist = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
                         MessageBox.Show("CSV contacts imported successfully.\nClick the contacts button again to see the updates.", "Import Success...", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                     }
