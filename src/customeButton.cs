@@ -4,7 +4,7 @@ namespace TaldeLia
 {
     /// <summary>
     /// The dashboard's call-control buttons (answer, hold, transfer, ...); the dashboard sets their
-    /// look (Dashboard.12.cs customeBtn).
+    /// look (DashBoard.CallButtonsAndUserMenu.cs customeBtn).
     /// </summary>
     public class customeButton : MaterialButton
     {
