@@ -421,9 +421,9 @@ namespace TaldeLia
                 if (confCallsData != null && confCallsData.Length >= 2)
                 {
                     //access the first ActiveCall
-                    ActiveCall FirstActivecall = (ActiveCall)ActiveCallManager.Instance.GetCall(confCallsData[0]["CallID"].ToString());
+                    ActiveCall FirstActivecall = ActiveCallManager.Instance.GetCall(confCallsData[0]["CallID"].ToString());
                     //access the second ActiveCall
-                    ActiveCall SecondActivecall = (ActiveCall)ActiveCallManager.Instance.GetCall(confCallsData[1]["CallID"].ToString());
+                    ActiveCall SecondActivecall = ActiveCallManager.Instance.GetCall(confCallsData[1]["CallID"].ToString());
 
                     //if first active call and second active call are not null
                     if (FirstActivecall != null && SecondActivecall != null)
@@ -479,7 +479,7 @@ namespace TaldeLia
                     string status = rows[0]["CallStatus"].ToString();
                     log.Info($"On btnEndcall_Click Getting talking call id:{rows[0]["CallID"]} Holdcallsdata number:{remoteNumber},status:{status}");
                     _stat = rows[0]["CallID"].ToString();
-                    ActiveCall call = (ActiveCall)ActiveCallManager.Instance.GetCall(_stat);
+                    ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
                     if (call != null)
                     {
                         TelephonyApplication.TerminateCall(call, _stat);
@@ -502,7 +502,7 @@ namespace TaldeLia
 
 
                         _stat = rows[0]["CallID"].ToString();
-                        ActiveCall call = (ActiveCall)ActiveCallManager.Instance.GetCall(_stat);
+                        ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
                         if (call != null)
                         {
                             TelephonyApplication.TerminateCall(call, _stat);
@@ -525,7 +525,7 @@ namespace TaldeLia
 
 
                             _stat = rows[0]["CallID"].ToString();
-                            ActiveCall call = (ActiveCall)ActiveCallManager.Instance.GetCall(_stat);
+                            ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
                             if (call != null)
                             {
                                 TelephonyApplication.TerminateCall(call, _stat);
@@ -636,7 +636,7 @@ namespace TaldeLia
                 DataRow[] rows = TelephonyApplication.activeCallData.getRinginCallsData();
                 if (rows != null && rows.Length > 0)
                 {
-                    ActiveCall activeCall = (ActiveCall)ActiveCallManager.Instance.GetCall(rows[0]["CallID"].ToString());
+                    ActiveCall activeCall = ActiveCallManager.Instance.GetCall(rows[0]["CallID"].ToString());
                     if (activeCall != null)
                     {
                         TelephonyApplication.AnswerCallonBtn(activeCall, rows[0]["CallID"].ToString());
@@ -699,7 +699,7 @@ namespace TaldeLia
 
 
                     string callIdStr = rows[0]["CallID"].ToString();
-                    ActiveCall call = (ActiveCall)ActiveCallManager.Instance.GetCall(callIdStr);
+                    ActiveCall call = ActiveCallManager.Instance.GetCall(callIdStr);
                     // The held call is resumed only when no other call is active, or when it is
                     // itself the active call. This keeps two calls from talking at once.
                     if (call != null && (TelephonyApplication.currentActiveCall == null || TelephonyApplication.currentActiveCall == call))
