@@ -316,8 +316,7 @@ namespace TaldeLia
         /// </summary>
         private void userdp_Click(object sender, EventArgs e)
         {
-            string roles = Login.loginUserRole;
-            switch (roles)
+            switch (Login.loginUserRole)
             {
                 case "ROLE_AGENT":
 

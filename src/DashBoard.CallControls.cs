@@ -297,8 +297,7 @@ namespace TaldeLia
         {
             using (AudioFileReader reader = new AudioFileReader(soundFilePath))
             {
-                TimeSpan duration = reader.TotalTime;
-                return (int)duration.TotalMilliseconds;
+                return (int)reader.TotalTime.TotalMilliseconds;
             }
         }
 
@@ -888,8 +887,7 @@ namespace TaldeLia
                             log.Error("Navigation failed.");
                         }
                         // Login data is sent after every navigation, including failed ones.
-                        object dataToSend = Login.DataToSend;
-                        SendDataToWebApp(dataToSend);
+                        SendDataToWebApp(Login.DataToSend);
                     };
 
                     // count and the initialized flag both block a second setup.

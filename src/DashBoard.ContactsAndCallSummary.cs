@@ -235,7 +235,6 @@ namespace TaldeLia
                     string contact = "";
                     string name = "";
                     string department = "";
-                    string dss_type = extType;
 
 
                     if (this.dataGridViewContacts.SelectedRows != null)
@@ -256,7 +255,7 @@ namespace TaldeLia
                     {
                         // The DSS row is added before the contact's DSS flag is updated. The grid
                         // is refreshed only after both writes complete.
-                        await DatabaseHelper.Instance.addDss(name, contact, department, dss_type);
+                        await DatabaseHelper.Instance.addDss(name, contact, department, extType);
 
                         await DatabaseHelper.Instance.UpdateIsDss(contact);
 
