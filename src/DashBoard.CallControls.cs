@@ -28,8 +28,8 @@ namespace TaldeLia
 {
     public partial class DashBoard : Form
     {
-        private List<ActiveCall> _list = new List<ActiveCall>();
-        private Timer MyTimer = new Timer();
+        private List<ActiveCall> activeCallList = new List<ActiveCall>();
+        private Timer callDurationTimer = new Timer();
 
         private void updateDataGridRows(int _channelId, string _uuid, string _number, string _state, string _name, string _stateEpoch, int status)
         {
@@ -42,8 +42,8 @@ namespace TaldeLia
                 if (TelephonyApplication.callSummary.getActiveCalls() > 0)
                 {
                     duration.Text = "";
-                    MyTimer.Stop();
-                    MyTimer.Dispose();
+                    callDurationTimer.Stop();
+                    callDurationTimer.Dispose();
                 }
                 stopRingback();
                 buttonAnswer.Hide();
@@ -153,13 +153,13 @@ namespace TaldeLia
                 connectionStartTime = DateTime.Now;
                 // A new timer is created for each confirmed call and replaces the field; the one
                 // it replaces is stopped and disposed first.
-                MyTimer.Dispose();
-                MyTimer = new Timer();
-                MyTimer.Interval = (1000);
-                MyTimer.Tick += new EventHandler((object sender, EventArgs e) =>
+                callDurationTimer.Dispose();
+                callDurationTimer = new Timer();
+                callDurationTimer.Interval = (1000);
+                callDurationTimer.Tick += new EventHandler((object sender, EventArgs e) =>
                 {
                     TimeSpan res = (DateTime.Now - connectionStartTime);
-                    if (!_list.Any())
+                    if (!activeCallList.Any())
                     {
                         duration.Text = "";
                     }
@@ -168,7 +168,7 @@ namespace TaldeLia
                         duration.Text = ChangeSecInTimeFormat((long)res.TotalSeconds);
                     }
                 });
-                MyTimer.Start();
+                callDurationTimer.Start();
                 stopRingback();
                 buttonAnswer.Hide();
                 btnMute.Show();
@@ -466,7 +466,7 @@ namespace TaldeLia
                 }
                 
                 DataRow[] rows = null;
-                string _stat = "";
+                string callId = "";
                 
                 log.Info("on btnEndcall_Click finding any Talking call data");
                 // Lookup order is talking, then held, then ringing, then currentCall. Only the
@@ -477,11 +477,11 @@ namespace TaldeLia
                     string remoteNumber = rows[0]["RemotePartyNumber"].ToString();
                     string status = rows[0]["CallStatus"].ToString();
                     log.Info($"On btnEndcall_Click Getting talking call id:{rows[0]["CallID"]} Holdcallsdata number:{remoteNumber},status:{status}");
-                    _stat = rows[0]["CallID"].ToString();
-                    ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
+                    callId = rows[0]["CallID"].ToString();
+                    ActiveCall call = ActiveCallManager.Instance.GetCall(callId);
                     if (call != null)
                     {
-                        TelephonyApplication.TerminateCall(call, _stat);
+                        TelephonyApplication.TerminateCall(call, callId);
                     }
                     else
                     {
@@ -500,11 +500,11 @@ namespace TaldeLia
                         log.Info($"On btnEndcall_Click Holdcallsdata number:{remoteNumber},status:{status} callid:{rows[0]["CallID"]}");
 
 
-                        _stat = rows[0]["CallID"].ToString();
-                        ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
+                        callId = rows[0]["CallID"].ToString();
+                        ActiveCall call = ActiveCallManager.Instance.GetCall(callId);
                         if (call != null)
                         {
-                            TelephonyApplication.TerminateCall(call, _stat);
+                            TelephonyApplication.TerminateCall(call, callId);
                         }
                         else
                         {
@@ -523,11 +523,11 @@ namespace TaldeLia
                             log.Info($"On btnEndcall_Click RingingCall number:{remoteNumber},status:{status} callid:{rows[0]["CallID"]}");
 
 
-                            _stat = rows[0]["CallID"].ToString();
-                            ActiveCall call = ActiveCallManager.Instance.GetCall(_stat);
+                            callId = rows[0]["CallID"].ToString();
+                            ActiveCall call = ActiveCallManager.Instance.GetCall(callId);
                             if (call != null)
                             {
-                                TelephonyApplication.TerminateCall(call, _stat);
+                                TelephonyApplication.TerminateCall(call, callId);
                             }
                             else
                             {
@@ -774,7 +774,7 @@ namespace TaldeLia
         }
 
 
-        private void blindTransfer(string text1)
+        private void blindTransfer(string transferNumber)
         {
             try
             {
@@ -786,11 +786,11 @@ namespace TaldeLia
                 //this code acts for ocapi login credentails
                 if (Login.loginUserRole == "ROLE_OCADMIN" && TelephonyApplication.callSummary.getActiveCalls() > 0)
                 {
-                    TelephonyApplication.BlindTransferBtn(TelephonyApplication.currentActiveCall, text1);
+                    TelephonyApplication.BlindTransferBtn(TelephonyApplication.currentActiveCall, transferNumber);
                 }
                 else
                 {
-                    TelephonyApplication.BlindTransferBtn(TelephonyApplication.currentCall, text1);
+                    TelephonyApplication.BlindTransferBtn(TelephonyApplication.currentCall, transferNumber);
                 }
                 
                 textBox1.Text = "";

@@ -244,7 +244,7 @@ namespace TaldeLia
                 if (lockTaken)
                 {
                     // Stores the caller's list reference itself, not a copy.
-                    _list = activeCalls;
+                    activeCallList = activeCalls;
                 }
             }
             finally
