@@ -157,8 +157,8 @@ namespace TaldeLia
                 contextMenuStrip.Width = 148;
                 if (contextMenuStrip.Items.Count > 1)
                 {
-                    int newHeight = 30;
-                    contextMenuStrip.Height = contextMenuStrip.Items.Count * newHeight;
+                    int itemHeight = 30;
+                    contextMenuStrip.Height = contextMenuStrip.Items.Count * itemHeight;
                 }
 
                 // Each click toggles the menu, using the flag to track whether it is open.
@@ -647,9 +647,9 @@ namespace TaldeLia
         {
             try
             {
-                foreach (var obj in contactlist)
+                foreach (var contactInfo in contactlist)
                 {
-                    if (obj.Contact == contactNumber)
+                    if (contactInfo.Contact == contactNumber)
                     {
                         return false;
                     }
@@ -721,14 +721,14 @@ namespace TaldeLia
         private void Btn_Click(object sender, EventArgs e)
         {
             Button clickedButton = (Button)sender;
-            BuddyDssInfo brandingData = (BuddyDssInfo)clickedButton.Tag;
+            BuddyDssInfo dssInfo = (BuddyDssInfo)clickedButton.Tag;
             // A Group button calls every cached member whose DSS group equals this button's
             // contact, one call each.
-            if (brandingData.ExtensionType == "Group")
+            if (dssInfo.ExtensionType == "Group")
             {
                 cachedBuddy.ForEach(member =>
                 {
-                    if (member.DSSGroup != null && member.DSSGroup.Equals(brandingData.Contact))
+                    if (member.DSSGroup != null && member.DSSGroup.Equals(dssInfo.Contact))
                     {
                         pjsua2xamarin.TelephonyApplication.MakeCall(member.Contact, false, null, null, "", member.Contact + "(" + member.Name + ")");
                     }
@@ -737,7 +737,7 @@ namespace TaldeLia
             else
             {
                 // This label has a space before the parenthesis, unlike the other call labels.
-                pjsua2xamarin.TelephonyApplication.MakeCall(brandingData.Contact, false, null, null, "", brandingData.Contact + " (" + brandingData.Name + ")");
+                pjsua2xamarin.TelephonyApplication.MakeCall(dssInfo.Contact, false, null, null, "", dssInfo.Contact + " (" + dssInfo.Name + ")");
             }
         }
 
