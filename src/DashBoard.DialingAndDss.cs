@@ -513,7 +513,7 @@ namespace TaldeLia
                         // 135 * 6 = 810 pixels.
                         if (((buttonWidth + spacing) * i) >= tabDSSPanel.Width)
                         {
-                            yaxis = yaxis + buttonHeight + 10;
+                            yaxis = yaxis + buttonHeight + spacing;
                             i = 1;
                         }
                         int xaxis = (buttonWidth + spacing) * (i - 1);
