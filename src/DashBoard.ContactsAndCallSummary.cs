@@ -112,11 +112,9 @@ namespace TaldeLia
 
                     await DatabaseHelper.Instance.InsertPDCContact(name, contact, department, directoryType);
 
-                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
-
                     // contactlist is replaced, not merged. Its contents are always what the store
                     // returns for the logged-in user.
-                    this.contactlist = pdcContacts;
+                    this.contactlist = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
 
                     btnRefreshClick();
 
@@ -145,9 +143,7 @@ namespace TaldeLia
 
                     await DatabaseHelper.Instance.RemoveContact(contact);
 
-                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
-
-                    this.contactlist = pdcContacts;
+                    this.contactlist = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
                     btnRefreshClick();
 
 
@@ -175,9 +171,7 @@ namespace TaldeLia
 
                     await DatabaseHelper.Instance.UpdateContact(contact, name, department);
 
-                    var pdcContacts = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
-
-                    this.contactlist = pdcContacts;
+                    this.contactlist = await DatabaseHelper.Instance.FetchContacts(Login.loginUserName);
 
                     btnRefreshClick();
 
@@ -205,9 +199,7 @@ namespace TaldeLia
                     await DatabaseHelper.Instance.UpdateDss(contact, name, department);
 
 
-                    var pdcBuddyDss = await DatabaseHelper.Instance.FetchActiveDSS();
-
-                    this.cachedBuddy = pdcBuddyDss;
+                    this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
 
 
 
@@ -340,9 +332,7 @@ namespace TaldeLia
                 {
                     cachedBuddy.Clear();
                 }
-                var pdcBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
-
-                this.cachedBuddy = pdcBuddy;
+                this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
                 this.totalDssCount = cachedBuddy.Count();
 
                 log.Info($"Found ActiveDSS Count:{this.totalDssCount}");
@@ -369,9 +359,7 @@ namespace TaldeLia
                 {
                     cachedBuddy.Clear();
                 }
-                var pdcBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
-
-                this.cachedBuddy = pdcBuddy;
+                this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
                 this.totalDssCount = cachedBuddy.Count();
 
                 log.Info($"on loadinitialDSSTocacheBuddy Found ActiveDSS Count:{this.totalDssCount}");
