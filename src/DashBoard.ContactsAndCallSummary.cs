@@ -311,6 +311,8 @@ namespace TaldeLia
 
                 await DatabaseHelper.Instance.UpdateIsDss(contact);
 
+                this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
+
                 btnRefreshClick();
 
                 

@@ -370,6 +370,9 @@ namespace TaldeLia.Tests
                 App.Call(App.Dash, "option2ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.True(App.Wait(() => Key("5550102") == null && Stored("5550102")?.DSS == "0"), "the key stayed");
                 Assert.DoesNotContain(DssRows(), d => d.Contact == "5550102");
+                Assert.True(App.Wait(() => !Cached("5550102")), "still in cachedBuddy");
+                App.Call(App.Dash, "buttonShowDss_Click", null, EventArgs.Empty);
+                Assert.False(App.Wait(() => Key("5550102") != null || Cached("5550102"), 2000), "the removed key came back");
             }
             finally
             {
