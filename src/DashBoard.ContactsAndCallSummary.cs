@@ -251,6 +251,9 @@ namespace TaldeLia
 
                         await DatabaseHelper.Instance.UpdateIsDss(contact);
 
+                        this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
+                        GenerateButtons();
+
                         btnRefreshClick();
                     }
 

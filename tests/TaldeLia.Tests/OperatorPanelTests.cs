@@ -363,9 +363,7 @@ namespace TaldeLia.Tests
             {
                 Assert.True(App.Wait(() => Stored("5550102")?.DSS == "1"), "not marked as DSS");
                 Assert.Contains(DssRows(), d => d.Contact == "5550102" && d.Name == "Fire Station");
-                OpenDssKey("5550102");
-
-                Assert.True(App.Wait(() => Cached("5550102")));
+                Assert.True(App.Wait(() => Key("5550102") != null), "no DSS key");
                 SelectContact("5550102");
                 App.Call(App.Dash, "option2ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.True(App.Wait(() => Key("5550102") == null && Stored("5550102")?.DSS == "0"), "the key stayed");
