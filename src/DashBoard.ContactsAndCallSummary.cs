@@ -251,8 +251,12 @@ namespace TaldeLia
 
                         await DatabaseHelper.Instance.UpdateIsDss(contact);
 
-                        this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
-                        GenerateButtons();
+                        // Queued, so the read comes after a queued UpdateDss of the stored name.
+                        EnqueueGUIUpdate(async () =>
+                        {
+                            this.cachedBuddy = await DatabaseHelper.Instance.FetchActiveDSS();
+                            GenerateButtons();
+                        });
 
                         btnRefreshClick();
                     }

@@ -18,6 +18,8 @@ namespace TaldeLia
 
         private static DatabaseHelper _instance;
         private static readonly object _lock = new object();
+        // The Dss reads and writes run one at a time, in the order they are called.
+        private static readonly TaskFactory dssTasks = new TaskFactory(new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler);
 
         /// <summary>
         /// Creation is serialized by the lock, so concurrent first callers share one instance and
@@ -459,7 +461,7 @@ namespace TaldeLia
         /// </summary>
         public async Task UpdateIsDss(string contact)
         {
-            await Task.Run(() =>
+            await dssTasks.StartNew(() =>
             {
                 try
                 {
@@ -814,7 +816,7 @@ namespace TaldeLia
         public async Task<List<BuddyDssInfo>> FetchActiveDSS()
         {
             List<BuddyDssInfo> buddyDssInfo = new List<BuddyDssInfo>();
-            return await Task.Run<List<BuddyDssInfo>>(() =>
+            return await dssTasks.StartNew<List<BuddyDssInfo>>(() =>
             {
                 try
                 {
@@ -873,7 +875,7 @@ namespace TaldeLia
         /// </summary>
         public async Task addDss(string name, string contact, string department, string exttype)
         {
-            await Task.Run(() =>
+            await dssTasks.StartNew(() =>
             {
                 try
                 {
@@ -912,7 +914,7 @@ namespace TaldeLia
         /// </summary>
         public async Task UpdateDss(string contact, string name, string department)
         {
-            await Task.Run(() =>
+            await dssTasks.StartNew(() =>
             {
                 try
                 {
@@ -941,7 +943,7 @@ namespace TaldeLia
 
         public async Task removeDss(string contact)
         {
-            await Task.Run(() =>
+            await dssTasks.StartNew(() =>
             {
                 try
                 {

@@ -236,7 +236,7 @@ namespace TaldeLia.Tests
         }
 
         // Job 28: Update Contact on a PDC row stores the new name and department; with the name left empty it is
-        // refused and the stored name stays.
+        // refused and the stored name stays; a PDC contact that is a DSS key keeps its key, which shows the new name.
         [Fact]
         public void UpdatePanelChangesAPdcContact()
         {
@@ -265,8 +265,34 @@ namespace TaldeLia.Tests
                 });
                 Assert.True(App.SawBox("Please enter Name/Contact"));
                 Assert.Equal("New Name", Stored("5556002").Name);
+
+                SelectContact("5556002");
+                App.Call(App.Dash, "option1ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.True(App.Wait(() => Key("5556002") != null), "no DSS key");
+                foreach (string name in new[] { "Key One", "Key Two", "Key Three", "Key Four", "Key Five" })
+                {
+                    SelectContact("5556002");
+                    App.Call(App.Dash, "option4ContactsToolStripMenuItem_Click", null, EventArgs.Empty);
+                    App.Ui(() =>
+                    {
+                        App.Field<TextBox>(App.Dash, "UpdatecontactName").Text = name;
+                        App.Field<Button>(App.Dash, "btnupdateContactSubmit").PerformClick();
+                    });
+                    Assert.True(App.SawBox("updated successfully"));
+                    Assert.True(App.Wait(() =>
+                    {
+                        DSS key = Key("5556002");
+                        return key?.DSSName == name && ((BuddyDssInfo)key.Tag).Name == name;
+                    }), "the key does not show " + name);
+                    Assert.Contains(DssRows(), d => d.Contact == "5556002" && d.Name == name);
+                    Assert.Equal("1", Stored("5556002").DSS);
+                }
             }
-            finally { RemoveRows("5556002"); }
+            finally
+            {
+                RemoveKey("5556002");
+                RemoveRows("5556002");
+            }
         }
 
         // Job 29: Remove Contact on a PDC row deletes it from the store and the list.
